@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public class MissionLauncher : MonoBehaviour 
+{
+	public string missionKey = "";
+	// Use this for initialization
+	void Start () 
+	{
+	}
+	
+	// Update is called once per frame
+	void Update () 
+	{
+	
+
+	}
+
+	void OnTriggerEnter( Collider other)
+	{
+		if (Utils.GetPlayer (other.gameObject) != null) 
+		{
+			SaveData.hero.EnableMission(missionKey);	
+			Destroy(gameObject);
+		}
+	}
+}
