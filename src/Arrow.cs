@@ -55,7 +55,7 @@ public class Arrow : MonoBehaviour
 					Utils.GetPlayer(hit.collider.gameObject).GetComponent<MainCharacterControl>().Damage(1f, v0.normalized*7, -1, String.Empty);
 				}
 				else if ((guard = Utils.GetGuard(hit.collider.gameObject)))
-					guard.GetComponent<ia>().SetDamage(5f, v0.normalized*7, -1, String.Empty);
+					guard.GetComponent<Ia>().SetDamage(5f, v0.normalized*7, -1, String.Empty);
 			}
 			else if (meshRenderer.name == "slingStone")
 			{
@@ -68,9 +68,9 @@ public class Arrow : MonoBehaviour
 					{
 						Debug.Log("heard by " + temp.name);
 						if (guard == Utils.GetGuard(hit.collider.gameObject))
-							guard.GetComponent<ia>().SetDamage(0f, v0.normalized*3, -1, String.Empty);
+							guard.GetComponent<Ia>().SetDamage(0f, v0.normalized*3, -1, String.Empty);
 						else
-							guard.GetComponent<ia>().SetWonderState(hit.point);
+							guard.GetComponent<Ia>().SetWonderState(hit.point);
 					}
 				}
 			}

@@ -252,7 +252,7 @@ public class DialogPlayer : MonoBehaviour
     void Update()
     {
         // update selection
-        if (GameManager.GetGameState() != GameManager.GameState.Play) return;
+        if (GameManager.GetGameState() != GameManager.GameState.Game) return;
         if (GameManager.GetInGameState() != GameManager.InGameState.Dialog) return;
 
         if (!dialogActivated) return;
@@ -290,7 +290,7 @@ public class DialogPlayer : MonoBehaviour
 
 
 
-        if (GameManager.GetGameState() == GameManager.GameState.Play
+        if (GameManager.GetGameState() == GameManager.GameState.Game
             && GameManager.GetInGameState() == GameManager.InGameState.Dialog
             && dialogActivated && click)
         {
@@ -345,7 +345,7 @@ public class DialogPlayer : MonoBehaviour
 
     void OnGUI()
     {
-        if (GameManager.GetGameState() != GameManager.GameState.Play)
+        if (GameManager.GetGameState() != GameManager.GameState.Game)
         {
             return;
         }

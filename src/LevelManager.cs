@@ -31,7 +31,7 @@ public class LevelManager : MonoBehaviour
 		GameObject cam = Utils.GetActiveCamera();
 		
 		if(!cam) return;		
-		if(GameManager.GetGameState() != GameManager.GameState.Running) return;
+		if(GameManager.GetGameState() != GameManager.GameState.Game) return;
 		
 		GameObject[] zones = GameObject.FindGameObjectsWithTag("Zone");
 		

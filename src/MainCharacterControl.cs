@@ -295,10 +295,10 @@ public class MainCharacterControl : MonoBehaviour
 		
 		this.heldItem[(int)ItemName.Bo] = Utils.Instantiate("Prefabs/Items/boRoot");
 		this.SetBoneParent(this.heldItem[(int)ItemName.Bo].transform, rightHandweaponTransform);
-		this.heldItem[(int)ItemName.Bow] = Utils.Instantiate("Prefabs/Items/bowRoot");
-		this.SetBoneParent(this.heldItem[(int)ItemName.Bow].transform, leftHandweaponTransform);
-		this.heldItem[(int)ItemName.Sling] = Utils.Instantiate("Prefabs/Items/slingRoot");
-		this.SetBoneParent(this.heldItem[(int)ItemName.Sling].transform, leftHandweaponTransform);
+		this.heldItem[(int)ItemName.Arrow] = Utils.Instantiate("Prefabs/Items/bowRoot");
+		this.SetBoneParent(this.heldItem[(int)ItemName.Arrow].transform, leftHandweaponTransform);
+		this.heldItem[(int)ItemName.Stones] = Utils.Instantiate("Prefabs/Items/slingRoot");
+		this.SetBoneParent(this.heldItem[(int)ItemName.Stones].transform, leftHandweaponTransform);
 		this.heldItem[(int)ItemName.Grapple] = Utils.Instantiate("Prefabs/Items/grapple");
 		this.SetBoneParent(this.heldItem[(int)ItemName.Grapple].transform, rightHandweaponTransform);
 		this.heldItem[(int)ItemName.Bomb] = Utils.Instantiate("Prefabs/Items/bombInHand");
@@ -320,10 +320,10 @@ public class MainCharacterControl : MonoBehaviour
 		
 		this.autoAim = Utils.Instantiate("Prefabs/Utils/autoAim") as GameObject;
 		this.autoAim.transform.localScale = Vector3.zero;
-		this.target[(int)ItemName.Bow] = Utils.Instantiate("Prefabs/Utils/bowTarget") as GameObject;
-		this.target[(int)ItemName.Bow].transform.localScale = Vector3.zero;
-		this.target[(int)ItemName.Sling] = Utils.Instantiate("Prefabs/Utils/slingshotTarget") as GameObject;
-		this.target[(int)ItemName.Sling].transform.localScale = Vector3.zero;
+		this.target[(int)ItemName.Arrow] = Utils.Instantiate("Prefabs/Utils/bowTarget") as GameObject;
+		this.target[(int)ItemName.Arrow].transform.localScale = Vector3.zero;
+		this.target[(int)ItemName.Stones] = Utils.Instantiate("Prefabs/Utils/slingshotTarget") as GameObject;
+		this.target[(int)ItemName.Stones].transform.localScale = Vector3.zero;
 		this.target[(int)ItemName.Grapple] = Utils.Instantiate("Prefabs/Utils/grappleTarget") as GameObject;
 		this.target[(int)ItemName.Grapple].transform.localScale = Vector3.zero;
 		this.target[(int)ItemName.Bomb] = Utils.Instantiate("Prefabs/Utils/bombTarget") as GameObject;
@@ -2582,7 +2582,7 @@ public class MainCharacterControl : MonoBehaviour
 		
 		// Buttons really pressed in game
 		// Ensure clean buttons down when going to menu
-		if(GameManager.GetGameState() != GameManager.GameState.Play || GameManager.GetInGameState() != GameManager.InGameState.Play)
+		if(GameManager.GetGameState() != GameManager.GameState.Game || GameManager.GetInGameState() != GameManager.InGameState.Play)
 		{
 			fire1DownDuringPlay = false;
 			fire2DownDuringPlay = false;
@@ -2590,7 +2590,7 @@ public class MainCharacterControl : MonoBehaviour
 			jumpDownDuringPlay = false;
 		}
 		
-		if(GameManager.GetGameState() != GameManager.GameState.Play)
+		if(GameManager.GetGameState() != GameManager.GameState.Game)
 		{
 			return;
 		}
@@ -2758,14 +2758,14 @@ public class MainCharacterControl : MonoBehaviour
 			this.transform.rotation =  newGlobalPlatformRotation * this.transform.rotation;
 		}
 		
-		if(GameManager.GetGameState() == GameManager.GameState.Play && GameManager.GetInGameState() == GameManager.InGameState.Cutscene)
+		if(GameManager.GetGameState() == GameManager.GameState.Game && GameManager.GetInGameState() == GameManager.InGameState.Cutscene)
 		{
 			return;
 		}
 		
 		// Move the character
 		
-		if(GameManager.GetGameState() != GameManager.GameState.Play || this.enableInput == false)
+		if(GameManager.GetGameState() != GameManager.GameState.Game || this.enableInput == false)
 		{
 			Move(0, 0, 0, 0, false, false);
 		}
@@ -2850,7 +2850,7 @@ public class MainCharacterControl : MonoBehaviour
 	
 	private void OnTriggerStay(Collider other)
 	{
-		if(this.state != State.Run || GameManager.GetGameState() != GameManager.GameState.Play || this.enableAct == false)
+		if(this.state != State.Run || GameManager.GetGameState() != GameManager.GameState.Game || this.enableAct == false)
 		{
 			this.action = Action.None;
 		}

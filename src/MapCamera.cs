@@ -24,7 +24,7 @@ public class MapCamera : MonoBehaviour
 		mapCamera.camera.orthographicSize = 15;
 		mapCamera.camera.useOcclusionCulling = false;
 		mapCamera.camera.targetTexture = texture;
-		mapCamera.AddComponent<DontDestroyOnLoad>();
+		DontDestroyOnLoad(mapCamera);
 		mapCamera.transform.rotation = Quaternion.Euler(90,0,0);
 		mapCamera.transform.position = new Vector3 (0, 1000, 0);
 		mapCamera.camera.nearClipPlane = 1;

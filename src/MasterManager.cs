@@ -133,7 +133,7 @@ public class MasterManager : MonoBehaviour
 		AudioListener.volume            = FadeScreenManager.Get().GetFactor() * masterSoundVolume * masterVolume;
 		currentMusicVolume = FadeScreenManager.Get().GetFactor() * masterMusicVolume * masterVolume;
 
-		if(GameManager.GetGameState() == GameManager.GameState.Running)
+		if(GameManager.GetGameState() == GameManager.GameState.Game)
 			SaveData.playedTime += Time.deltaTime;
 		
 		if(GameManager.GetGameState() == GameManager.GameState.Loading || FadeScreenManager.Get().GetFactor() < 1.0f) return;
@@ -232,7 +232,7 @@ public class MasterManager : MonoBehaviour
 #if !MOBILE
 		if(Input.GetButtonDown("Start"))
 		{
-			if (GameManager.GetGameState() == GameManager.GameState.Running && GameManager.GetInGameState() != GameManager.InGameState.LinkMenu)
+			if (GameManager.GetGameState() == GameManager.GameState.Game && GameManager.GetInGameState() != GameManager.InGameState.LinkMenu)
 			{					
 				MenuManager.Get().RunInGameMenu();
 			}

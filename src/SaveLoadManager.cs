@@ -35,6 +35,11 @@ public class SaveLoadManager : MonoBehaviour
 		stream.Close();
 	}
 	
+	public bool HasSave( )
+	{
+		return File.Exists( currentFilePath );
+	}
+
 	public void Load( )
 	{
 		Load (currentFilePath);

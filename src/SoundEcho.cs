@@ -37,12 +37,12 @@ public class SoundEcho : MonoBehaviour {
 		{
 			// Make the Guard handle the sound
 			Ia ia = guard.GetComponent<Ia>();
-			if (ia.GetState() == Ia.State.Calm && type == "sleep")
+			if (ia.GetState() == Ia.State.Normal && type == "sleep")
 			{
 				ia.SetSleepState (Vector3.zero);
 			}
 			// The Sound wave is audible from the Guard
-			else if (ia.GetState () == Ia.State.Calm || ia.GetState() == Ia.State.Wonder)
+			else if (ia.GetState () == Ia.State.Normal || ia.GetState() == Ia.State.Wonder)
 			{
 				ia.SetWonderState (transform.position);
 			}

@@ -1,12 +1,14 @@
 /*
  * Keeps the camera orbiting a point yOffset above the target, driven by the second stick and the
- * mouse wheel. Start places it behind and above the target. Each LateUpdate accumulates yaw in x
- * and pitch in y from input, clamps the pitch, and applies wheel zoom. It then puts the camera at
- * the look-at point minus the view direction times distance, and aims it there.
+ * mouse wheel. InitPosition places it behind and above the hero. Each UpdateCamera, called by the
+ * hero, accumulates yaw in x and pitch in y from input, clamps the pitch, and applies wheel zoom. It
+ * then puts the camera at the look-at point minus the view direction times distance, and aims it
+ * there; then it shakes the camera, eases the blur and the field of view back, and tells how close
+ * it is to the hero.
  */
 using UnityEngine;
 
-public class OrbitCameraControl : MonoBehaviour
+public class MouseCameraControl : MonoBehaviour
 {
     public Transform target;
     public float distance = 5.0f;
@@ -19,6 +21,10 @@ public class OrbitCameraControl : MonoBehaviour
 	public float yMinLimit = -20f;
 	public float yMaxLimit = 80f;
 	public float xClimbLimit = 80f;
+	public float defaultFov = 60f;
+
+	[HideInInspector]
+	public float proximityFactor = 1f;
 	
 	GameObject player;
 	MainCharacterControl playerScript;
@@ -27,6 +33,12 @@ public class OrbitCameraControl : MonoBehaviour
 	float x;
 	float y;
 	Vector3 lookAt;
+	float buzzPower;
+	float buzzDuration;
+	float buzzEnd;
+	float blur;
+	float targetFov = 60f;
+	float fovSpeed = 0.1f;
 
 	ControlManager controlManager;
 	
@@ -38,6 +50,20 @@ public class OrbitCameraControl : MonoBehaviour
     void Start()
     {
 		controlManager = GameObject.FindGameObjectWithTag("ControlManager").GetComponent<ControlManager>();
+		InitPosition();
+	}
+
+	public void InitPosition()
+	{
+		GameObject player = GameObject.FindGameObjectWithTag("Player");
+		if (player != null)
+		{
+			target = player.transform;
+		}
+		if (target == null)
+		{
+			return;
+		}
         x = target.rotation.eulerAngles.y;
         y = 0;
 	
@@ -57,7 +83,25 @@ public class OrbitCameraControl : MonoBehaviour
 	{
 	}
 	
-    void LateUpdate()
+	public void SetBuzz(float power, float duration)
+	{
+		buzzPower = power;
+		buzzDuration = duration;
+		buzzEnd = Time.time + duration;
+	}
+
+	public void SetBlur(float amount)
+	{
+		blur = amount;
+	}
+
+	public void SetFov(float fov, float speed)
+	{
+		targetFov = fov;
+		fovSpeed = speed;
+	}
+
+    public void UpdateCamera()
     {	
 		x += controlManager.GetHorizontal2() * xSpeed;
 		y -= controlManager.GetVertical2() * ySpeed;
@@ -91,6 +135,21 @@ public class OrbitCameraControl : MonoBehaviour
 		transform.position = Vector3.Lerp(transform.position, lookTo, 0.2f); 
 		transform.position = lookTo;
 		transform.LookAt(lookAt);
+
+		if (Time.time < buzzEnd)
+		{
+			transform.position += Random.insideUnitSphere * buzzPower * (buzzEnd - Time.time) / buzzDuration;
+		}
+		blur = Mathf.Lerp(blur, 0f, 2f * Time.deltaTime);
+		DepthOfFieldScatter depthOfField = GetComponent<DepthOfFieldScatter>();
+		if (depthOfField != null)
+		{
+			depthOfField.aperture = blur;
+		}
+		camera.fieldOfView = Mathf.Lerp(camera.fieldOfView, targetFov, fovSpeed);
+		targetFov = defaultFov;
+		fovSpeed = 0.1f;
+		proximityFactor = Mathf.Clamp01((distance - 0.5f) / 1.5f);
     }
 	
 	float ClampAngle(float angle, float min, float max)
