@@ -178,13 +178,8 @@ namespace UnityEngine
 			bool found = false;
 			foreach (KeyValuePair<Collider, Shape> e in Shapes(layerMask))
 			{
-				Bounds b = e.Value.bounds;
-				float t0, t1, t;
-				Vector3 face, n;
-				if (!Slab(origin, direction, b.center, Quaternion.identity, b.extents, out t0, out t1, out face) || t1 < 0f || t0 > distance)
-				{
-					continue;
-				}
+				float t;
+				Vector3 n;
 				if (RayShape(origin, direction, e.Value, out t, out n) && t <= distance)
 				{
 					distance = t;
@@ -835,9 +830,12 @@ namespace UnityEngine
 		static void UpdateTriggers()
 		{
 			List<KeyValuePair<Collider, Shape>> live = Shapes(AllLayers).ToList();
-			List<KeyValuePair<Collider, Shape>> solids = live.Where(e => IsBody(e.Key)).ToList();
+			List<KeyValuePair<Collider, Shape>> triggers = live.Where(e => e.Key.isTrigger).ToList();
+			HashSet<Transform> holders = new HashSet<Transform>(bodies.Where(b => !b.destroyed).Select(b => b.transform));
+			holders.UnionWith(colliders.OfType<CharacterController>().Where(c => !c.destroyed).Select(c => c.transform));
+			List<KeyValuePair<Collider, Shape>> solids = triggers.Count == 0 ? triggers : live.Where(e => IsBody(e.Key, holders)).ToList();
 			Dictionary<long, Collider[]> now = new Dictionary<long, Collider[]>();
-			foreach (KeyValuePair<Collider, Shape> t in live.Where(e => e.Key.isTrigger))
+			foreach (KeyValuePair<Collider, Shape> t in triggers)
 			{
 				foreach (KeyValuePair<Collider, Shape> b in solids)
 				{
@@ -872,11 +870,11 @@ namespace UnityEngine
 			}
 		}
 
-		static bool IsBody(Collider c)
+		static bool IsBody(Collider c, HashSet<Transform> holders)
 		{
 			for (Transform t = c.transform; t != null; t = t.parent)
 			{
-				if (t.GetComponent<Rigidbody>() != null || t.GetComponent<CharacterController>() != null)
+				if (holders.Contains(t))
 				{
 					return true;
 				}
