@@ -111,7 +111,7 @@ public class AStar
 					openSet.Add (neighbor); // add to the Set so that openSet.Sort can sort it...
 					neighbor.h = neighbor.DistanceTo(goal); // compute h (stupid h)
 					tentative_is_better = true; // first time this node is seen
-				}else if(tentative_g_Score < neighbor.g) // if neighbor is in the Set and its tentative score is better than its own g score
+				}else if(tentative_g_Score < openSet.Find(item => item.Equals(neighbor)).g) // if neighbor is in the Set and its tentative score is better than its own g score
 				{
 					tentative_is_better = true; // yes
 				}

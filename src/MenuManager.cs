@@ -1,8 +1,10 @@
 /*
  * The menus: the title menu (new game, continue from the save slot, quit), the in-game menu
  * (resume, back to the title) and the save menu of a save point (save, back). Opening a menu puts
- * the game in its menu state; leaving it puts the game back. The pad moves with the vertical axis
- * and presses with Fire1 or Jump; the mouse works too.
+ * the game in its menu state; leaving it puts the game back. A new game starts from a fresh game
+ * state. The pad moves with the vertical axis and presses with Fire1 or Jump; the mouse works too.
+ * A menu asked for while a level loads opens once the load is over (the loader puts the game back
+ * in play when it ends), and a level load closes the menu left open in the level before.
  */
 using UnityEngine;
 using System.Collections.Generic;
@@ -14,6 +16,7 @@ public class MenuManager : MonoBehaviour
 	public GUISkin skin;
 
 	MenuState state = MenuState.None;
+	MenuState pending = MenuState.None;
 	int padId = 0;
 	float vertical = 0f;
 	bool click = false;
@@ -56,6 +59,12 @@ public class MenuManager : MonoBehaviour
 
 	void Open(MenuState newState)
 	{
+		if (GameManager.GetGameState() == GameManager.GameState.Loading)
+		{
+			pending = newState;
+			return;
+		}
+		pending = MenuState.None;
 		state = newState;
 		padId = 0;
 		GameManager.SetMenuGameState();
@@ -92,6 +101,10 @@ public class MenuManager : MonoBehaviour
 		if (entry == "newGame")
 		{
 			QuitMenu();
+			// A new game starts from a fresh game state, whatever was played before (a dead hero would
+			// die again), with the base flags the story gives at its start.
+			SaveLoadManager.data = new SaveData();
+			StoryManager.Get().SendMessage("Start");
 			StoryManager.Get().LoadLevel("thiefGuild");
 		}
 		else if (entry == "continue")
@@ -120,8 +133,17 @@ public class MenuManager : MonoBehaviour
 		}
 	}
 
+	void OnLevelWasLoaded(int level)
+	{
+		state = MenuState.None;
+	}
+
 	void Update()
 	{
+		if (pending != MenuState.None && GameManager.GetGameState() != GameManager.GameState.Loading)
+		{
+			Open(pending);
+		}
 		if (state == MenuState.None)
 		{
 			return;

@@ -62,6 +62,36 @@ public abstract class GameTest : IDisposable
 		return GameObject.FindGameObjectWithTag("Player");
 	}
 
+	// Boots into the level and waits for its fade-in to end, when the hero reads input again.
+	protected static GameObject PlayInLevel(string level)
+	{
+		GameObject hero = BootInLevel(level);
+		Engine.Run(60);
+		return hero;
+	}
+
+	// Presses a key for one frame.
+	protected static void Key(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Engine.Step();
+		Input.SetKey(key, false);
+		Engine.Step();
+	}
+
+	// A box collider placed in the scene as a level holds it (a trigger on the triggers layer, 12).
+	protected static GameObject Box(string name, Vector3 position, Vector3 size, string tag = "Untagged", bool trigger = false)
+	{
+		GameObject go = new GameObject(name);
+		go.tag = tag;
+		go.layer = trigger ? 12 : 0;
+		go.transform.position = position;
+		BoxCollider box = go.AddComponent<BoxCollider>();
+		box.size = size;
+		box.isTrigger = trigger;
+		return go;
+	}
+
 	protected static void Press(string button)
 	{
 		Input.SetButton(button, true);
@@ -74,6 +104,12 @@ public abstract class GameTest : IDisposable
 	protected static List<string> Screen()
 	{
 		return GUI.lastFrame.Where(r => r.kind != "texture").Select(r => r.text).Distinct().ToList();
+	}
+
+	// The texts of the buttons drawn in the last frame, in drawing order.
+	protected static List<string> Buttons()
+	{
+		return GUI.lastFrame.Where(r => r.kind == "button" && r.text != string.Empty).Select(r => r.text).ToList();
 	}
 
 	protected List<string> Exceptions()

@@ -276,25 +276,24 @@ namespace UnityEngine
 			{
 				return;
 			}
+			bool wasActive = activeInHierarchy;
+			foreach (MonoBehaviour b in components.OfType<MonoBehaviour>().ToList())
+			{
+				if (!isAsset && wasActive && b.enabled && b.awoken)
+				{
+					Engine.Call(b, "OnDisable", null, false);
+				}
+				if (!isAsset && b.awoken)
+				{
+					Engine.Call(b, "OnDestroy", null, false);
+				}
+			}
 			foreach (Transform child in transform.children.ToList())
 			{
 				child.gameObject.DestroyNow();
 			}
-			bool wasActive = activeInHierarchy;
-			foreach (Component c in components.ToList())
+			foreach (Component c in components)
 			{
-				if (c is MonoBehaviour && !isAsset)
-				{
-					MonoBehaviour b = (MonoBehaviour)c;
-					if (wasActive && b.enabled && b.started)
-					{
-						Engine.Call(b, "OnDisable", null, false);
-					}
-					if (b.awoken)
-					{
-						Engine.Call(b, "OnDestroy", null, false);
-					}
-				}
 				c.destroyed = true;
 			}
 			destroyed = true;

@@ -256,7 +256,12 @@ namespace UnityEngine
 					{
 						continue;
 					}
-					f.SetValue(to, Remap(f.GetValue(from), map));
+					object value = f.GetValue(from);
+					// Other objects (an animator's parameters, say) are the copy's own, as new.
+					if (value == null || value is string || value is Object || value is Array || value is IList || value.GetType().IsValueType)
+					{
+						f.SetValue(to, Remap(value, map));
+					}
 				}
 			}
 		}
