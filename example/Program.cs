@@ -55,7 +55,7 @@ static class Program
 
 		string lastScreen = null;
 		List<KeyCode> keysUp = new List<KeyCode>();
-		for (int frame = 1; frame <= frames && Application.quitRequested == null; frame++)
+		for (int frame = 1; frame <= frames && !Application.quitRequested; frame++)
 		{
 			foreach (KeyCode key in keysUp)
 			{

@@ -20,7 +20,7 @@ public class StartTests : GameTest
 		Assert.Equal(GameManager.GameState.Menu, GameManager.GetGameState());
 		GUI.Click("Quit");
 		Engine.Step();
-		Assert.Equal("quit", Application.quitRequested);
+		Assert.True(Application.quitRequested);
 		Assert.Empty(Exceptions());
 	}
 

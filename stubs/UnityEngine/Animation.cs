@@ -27,8 +27,6 @@ namespace UnityEngine
 
 		public void Play() { isPlaying = true; time = 0f; }
 		public void Stop() { isPlaying = false; }
-		public void Pause() { isPlaying = false; }
-		public void PlayOneShot(AudioClip oneShot) { }
 	}
 
 	public class AudioListener : Behaviour
@@ -110,7 +108,6 @@ namespace UnityEngine
 		public void Stop(string name) { if (playing == name) playing = null; }
 		public void Rewind() { foreach (AnimationState s in states.Values) s.time = 0f; }
 		public void Rewind(string name) { this[name].time = 0f; }
-		public void Sample() { }
 	}
 
 	public struct AnimatorStateInfo
@@ -167,8 +164,6 @@ namespace UnityEngine
 		public void SetInteger(string name, int value) { parameters[name] = value; }
 		public float GetFloat(string name) { return Get<float>(name); }
 		public void SetFloat(string name, float value) { parameters[name] = value; }
-		public void SetTrigger(string name) { parameters[name] = true; }
-		public float GetLayerWeight(int layer) { float w; return layerWeights.TryGetValue(layer, out w) ? w : 0f; }
 		public void SetLayerWeight(int layer, float weight) { layerWeights[layer] = weight; }
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer)
@@ -179,11 +174,6 @@ namespace UnityEngine
 		public AnimatorStateInfo GetNextAnimatorStateInfo(int layer)
 		{
 			return new AnimatorStateInfo { name = next, length = 1f };
-		}
-
-		public bool IsInTransition(int layer)
-		{
-			return next != null;
 		}
 
 		public void CrossFade(string stateName, float transitionDuration)

@@ -1,5 +1,5 @@
 // Engine stand-in: the plain player loop a host steps frame by frame (messages in Unity's order,
-// coroutines, invokes, deferred destroys, level loads). It does none of the game's work.
+// coroutines, deferred destroys, level loads). It does none of the game's work.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,14 +10,6 @@ namespace UnityEngine
 {
 	public static class Engine
 	{
-		internal class Invocation
-		{
-			public MonoBehaviour target;
-			public string method;
-			public float at;
-			public float repeat;
-		}
-
 		internal class LevelLoad
 		{
 			public string name;
@@ -30,7 +22,6 @@ namespace UnityEngine
 
 		internal static bool buildingAsset;
 		internal static List<Object> pendingDestroy = new List<Object>();
-		internal static List<Invocation> invokes = new List<Invocation>();
 		internal static List<LevelLoad> levelLoads = new List<LevelLoad>();
 		static List<GameObject> objects = new List<GameObject>();
 		static Dictionary<string, System.Action> levels = new Dictionary<string, System.Action>();
@@ -65,7 +56,6 @@ namespace UnityEngine
 			}
 			objects.Clear();
 			pendingDestroy.Clear();
-			invokes.Clear();
 			levelLoads.Clear();
 			levels.Clear();
 			levelIndices.Clear();
@@ -107,7 +97,6 @@ namespace UnityEngine
 			}
 			RunStarts();
 			Broadcast("Update", null);
-			RunInvokes();
 			RunCoroutines();
 			foreach (MonoBehaviour b in Behaviours().Where(b => b.gameObject.GetComponent<Animator>() != null).ToList())
 			{
@@ -353,30 +342,6 @@ namespace UnityEngine
 						continue;
 					}
 					Advance(c);
-				}
-			}
-		}
-
-		static void RunInvokes()
-		{
-			foreach (Invocation i in invokes.ToList())
-			{
-				if (i.target.destroyed)
-				{
-					invokes.Remove(i);
-					continue;
-				}
-				if (Time.time >= i.at)
-				{
-					if (i.repeat >= 0f)
-					{
-						i.at += Mathf.Max(i.repeat, 1e-4f);
-					}
-					else
-					{
-						invokes.Remove(i);
-					}
-					Call(i.target, i.method, null, true);
 				}
 			}
 		}

@@ -98,12 +98,6 @@ namespace UnityEngine
 		{
 			get { return new GUIStyle(); }
 		}
-
-		public Vector2 CalcSize(GUIContent content)
-		{
-			float size = fontSize > 0 ? fontSize : 12;
-			return new Vector2(content.text.Length * size * 0.5f, size * 1.2f);
-		}
 	}
 
 	// Styles are made on demand by name.
@@ -127,11 +121,6 @@ namespace UnityEngine
 				styles[styleName] = style;
 			}
 			return style;
-		}
-
-		public GUIStyle FindStyle(string styleName)
-		{
-			return GetStyle(styleName);
 		}
 	}
 
@@ -266,19 +255,10 @@ namespace UnityEngine
 
 	public static class GUIUtility
 	{
-		public static int hotControl;
-		public static int keyboardControl;
-
 		public static void RotateAroundPivot(float angle, Vector2 pivotPoint)
 		{
 			Vector3 pivot = new Vector3(pivotPoint.x, pivotPoint.y, 0f);
 			GUI.matrix = Matrix4x4.TRS(pivot, Quaternion.Euler(0f, 0f, angle), Vector3.one) * Matrix4x4.TRS(-pivot, Quaternion.identity, Vector3.one) * GUI.matrix;
-		}
-
-		public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint)
-		{
-			Vector3 pivot = new Vector3(pivotPoint.x, pivotPoint.y, 0f);
-			GUI.matrix = Matrix4x4.TRS(pivot, Quaternion.identity, new Vector3(scale.x, scale.y, 1f)) * Matrix4x4.TRS(-pivot, Quaternion.identity, Vector3.one) * GUI.matrix;
 		}
 	}
 }

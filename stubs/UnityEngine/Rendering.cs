@@ -379,7 +379,6 @@ namespace UnityEngine
 		}
 
 		public void SetReplacementShader(Shader shader, string replacementTag) { replacementShader = shader; }
-		public void ResetReplacementShader() { replacementShader = null; }
 		public void RenderWithShader(Shader shader, string replacementTag) { }
 		public void Render() { }
 
@@ -410,11 +409,6 @@ namespace UnityEngine
 			float scale = orthographic ? 1f : position.z;
 			Vector3 local = new Vector3((position.x * 2f - 1f) * half.x * scale, (position.y * 2f - 1f) * half.y * scale, position.z);
 			return transform.position + transform.rotation * local;
-		}
-
-		public Vector3 ScreenToWorldPoint(Vector3 position)
-		{
-			return ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
 		}
 
 		public Ray ScreenPointToRay(Vector3 position)

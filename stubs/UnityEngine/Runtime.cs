@@ -141,15 +141,6 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button) { return down.Contains("mouse:" + button); }
 		public static bool GetMouseButtonUp(int button) { return up.Contains("mouse:" + button); }
 
-		public static bool anyKey
-		{
-			get { return held.Count > 0; }
-		}
-
-		public static bool anyKeyDown
-		{
-			get { return down.Count > 0; }
-		}
 	}
 
 	public static class Screen
@@ -174,26 +165,18 @@ namespace UnityEngine
 	{
 		// Host settings.
 		public static bool isEditor;
-		public static bool isPlaying = true;
-		public static string quitRequested;
+		public static bool quitRequested;
 
 		public static string loadedLevelName = string.Empty;
 		public static int loadedLevel;
 		public static int targetFrameRate = -1;
 		public static ThreadPriority backgroundLoadingPriority = ThreadPriority.Normal;
-		public static string dataPath = AppContext.BaseDirectory;
-		public static string persistentDataPath = Directory.GetCurrentDirectory();
-
-		public static bool isLoadingLevel
-		{
-			get { return Engine.levelLoads.Count > 0; }
-		}
 
 		internal static void Reset()
 		{
 			loadedLevelName = string.Empty;
 			loadedLevel = 0;
-			quitRequested = null;
+			quitRequested = false;
 		}
 
 		public static void LoadLevel(string name)
@@ -204,11 +187,6 @@ namespace UnityEngine
 		public static void LoadLevelAdditive(string name)
 		{
 			Queue(name, true);
-		}
-
-		public static AsyncOperation LoadLevelAsync(string name)
-		{
-			return Queue(name, false);
 		}
 
 		public static AsyncOperation LoadLevelAdditiveAsync(string name)
@@ -226,7 +204,7 @@ namespace UnityEngine
 		public static void Quit()
 		{
 			Debug.Log("Application.Quit");
-			quitRequested = "quit";
+			quitRequested = true;
 		}
 
 		public static void OpenURL(string url)

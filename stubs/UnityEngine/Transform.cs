@@ -84,11 +84,6 @@ namespace UnityEngine
 			return current;
 		}
 
-		public Transform FindChild(string path)
-		{
-			return Find(path);
-		}
-
 		public bool IsChildOf(Transform other)
 		{
 			for (Transform t = this; t != null; t = t.parentTransform)
@@ -99,14 +94,6 @@ namespace UnityEngine
 				}
 			}
 			return false;
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform child in new List<Transform>(children))
-			{
-				child.parent = null;
-			}
 		}
 
 		public Vector3 position
@@ -174,11 +161,6 @@ namespace UnityEngine
 		public Vector3 InverseTransformDirection(Vector3 d)
 		{
 			return Quaternion.Inverse(rotation) * d;
-		}
-
-		public Vector3 TransformVector(Vector3 v)
-		{
-			return rotation * Vector3.Scale(lossyScale, v);
 		}
 
 		Vector3 InverseScale(Vector3 v)
