@@ -148,7 +148,7 @@ public class BehaviourTests : GameTest
 		Assert.InRange(source.volume, 0.7f, 0.8f);
 		Assert.True(source.isPlaying);
 		Assert.False(feet.stabilizeFeet);
-		Assert.True(feet.GetIKPosition(AvatarIKGoal.LeftFoot).y < 1f);
+		Assert.Equal(0f, feet.GetIKPosition(AvatarIKGoal.LeftFoot).y);
 		Assert.Equal(0f, sway["sway"].time);
 		sway["sway"].time = 0.5f;
 		Engine.Step();

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -68,6 +69,7 @@ public class DialogTests : GameTest
 		Press("Fire1");
 		Press("Fire1");
 		Assert.Contains("Hello! My boats go to every island, two coins a trip.", Screen());
+		Assert.Equal(2, GUI.lastFrame.Count(r => r.depth == 20 && r.text == "<black>" && r.rect.height > 10f));
 		Assert.Equal("earthIslandPostIntro", MasterManager.GetDialogPlayer().GetDialog().GetCurrentKey());
 		Press("Fire1");
 		Engine.Run(40);

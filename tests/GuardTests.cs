@@ -105,6 +105,29 @@ public class GuardTests : GameTest
 	}
 
 	[Fact]
+	public void ABlowAtMeleeDistanceTakesALifeFromTheHero()
+	{
+		hero = PlayInLevel("lvl");
+		Ia ia = Pirate(new Vector3(0f, 0f, 1.9f), 180f);
+		Animator animator = ia.GetComponentInChildren<Animator>();
+		ia.ammo = 0;
+		for (int i = 0; i < 400 && ia.GetState() != Ia.State.Attack; i++)
+		{
+			Engine.Step();
+		}
+		Assert.Equal(SaveData.hero.lifeMax, SaveData.hero.life);
+		// The clip swings the anchor onto the hero with the hit value up.
+		ia.transform.position += Vector3.forward * 8f;
+		Engine.Step();
+		Weapon anchor = ia.GetComponentsInChildren<Weapon>().Single(w => w.selected);
+		animator.SetFloat("AttackHitR", 1f);
+		ia.transform.position -= Vector3.forward * 8f;
+		Engine.Run(20);
+		Assert.Equal(SaveData.hero.lifeMax - anchor.damage, SaveData.hero.life);
+		Assert.Empty(Exceptions());
+	}
+
+	[Fact]
 	public void WondersAtASoundOrASleepingComrade()
 	{
 		hero = PlayInLevel("lvl");

@@ -102,6 +102,7 @@ public class HeroTests : GameTest
 		Input.SetAxis("Vertical", 1f);
 		Engine.Run(50);
 		Assert.Equal(3f, hero.transform.position.z, 0);
+		Assert.True(GameObject.Find("ripples(Clone)").particleSystem.emissionRate > 4f);
 		Assert.Empty(Exceptions());
 	}
 

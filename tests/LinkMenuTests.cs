@@ -37,7 +37,6 @@ public class LinkMenuTests : GameTest
 		Press("Fire3");
 		Assert.Equal(ItemName.Arrow, SaveData.controls.tertiary);
 		Press("Weapon Menu");
-		Point(0f, 0f);
 		Input.SetAxis("Horizontal", 1f);
 		Input.SetAxis("Vertical", -1f);
 		Engine.Step();
@@ -118,7 +117,6 @@ public class LinkMenuTests : GameTest
 		SaveData.story.Add("earthMap", string.Empty);
 		Engine.Step();
 		Assert.Contains("Earth Island Post", Screen());
-		Input.mousePosition = new Vector3(640f, 360f, 0f);
 		Input.SetButton("Fire1", true);
 		Input.SetAxis("Mouse X", 1f);
 		Engine.Run(5);

@@ -138,6 +138,7 @@ namespace UnityEngine
 		Dictionary<int, float> layerWeights = new Dictionary<int, float>();
 		Dictionary<AvatarIKGoal, Vector3> ikPositions = new Dictionary<AvatarIKGoal, Vector3>();
 		Dictionary<AvatarIKGoal, float> ikWeights = new Dictionary<AvatarIKGoal, float>();
+		int ikFrame = -1;
 		string current;
 		string next;
 
@@ -198,13 +199,24 @@ namespace UnityEngine
 			next = null;
 		}
 
+		// A goal reads as set during this frame; before that, as the animated pose, which with no
+		// clips stays at the animator.
 		public Vector3 GetIKPosition(AvatarIKGoal goal)
 		{
 			Vector3 p;
-			return ikPositions.TryGetValue(goal, out p) ? p : transform.position;
+			return ikFrame == Time.frameCount && ikPositions.TryGetValue(goal, out p) ? p : transform.position;
 		}
 
-		public void SetIKPosition(AvatarIKGoal goal, Vector3 position) { ikPositions[goal] = position; }
+		public void SetIKPosition(AvatarIKGoal goal, Vector3 position)
+		{
+			if (ikFrame != Time.frameCount)
+			{
+				ikPositions.Clear();
+				ikFrame = Time.frameCount;
+			}
+			ikPositions[goal] = position;
+		}
+
 		public void SetIKPositionWeight(AvatarIKGoal goal, float weight) { ikWeights[goal] = weight; }
 	}
 }

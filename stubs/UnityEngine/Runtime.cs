@@ -147,8 +147,22 @@ namespace UnityEngine
 	{
 		public static int width = 1280;
 		public static int height = 720;
-		public static bool lockCursor;
+		static bool locked;
 		public static bool showCursor = true;
+
+		// Locking the cursor puts it at the centre of the screen, as Unity 4 does.
+		public static bool lockCursor
+		{
+			get { return locked; }
+			set
+			{
+				locked = value;
+				if (value)
+				{
+					Input.mousePosition = new Vector3(width / 2, height / 2, 0f);
+				}
+			}
+		}
 	}
 
 	public enum ThreadPriority { Low, BelowNormal, Normal, High }
