@@ -146,6 +146,14 @@ public class ControlManager : MonoBehaviour {
 		else {
 			action3 = action3Down = action3Up = false;
 		}
+		if(flags.enableMenu) {
+			menu = Input.GetButton("Start");
+			menuDown = Input.GetButtonDown("Start");
+			menuUp = Input.GetButtonUp("Start");
+		}
+		else {
+			menu = menuDown = menuUp = false;
+		}
 	}
 	public float GetHorizontal() {
 		return horizontal;

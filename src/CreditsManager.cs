@@ -21,6 +21,8 @@ public class CreditsManager : MonoBehaviour {
 			newLine.format = pieces[0];
 			newLine.line = new List<string>(pieces);
 			newLine.line.RemoveAt(0);
+			if(newLine.line.Count == 0)
+				newLine.line.Add(string.Empty);
 			lines.Add(newLine);
 		}
 

@@ -36,9 +36,9 @@ public class Dialog {
 		
 			key = key.Replace(" ", string.Empty);
 		
-			// Each row needs at least two columns after the key, or this indexing throws; only
-			// speaker and line key lose their spaces.
-			for(int i=0; i<2; i++)
+			// A row with a key needs at least two columns after it; only speaker and line key lose
+			// their spaces.
+			for(int i=0; i<2 && i<realLines.Count; i++)
 				realLines[i] = realLines[i].Replace(" ", string.Empty);
 
 			// Rows with an empty key are skipped silently; for a duplicate key the first row is

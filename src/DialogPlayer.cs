@@ -85,8 +85,8 @@ public class DialogPlayer : MonoBehaviour
             avatars.Add(key, Resources.Load("Textures/Avatars/" + key) as Texture2D);
         }
 
-        avatars.Add("eddy", Resources.Load("Textures/Avatars/terry") as Texture2D);
-        avatars.Add("garry", Resources.Load("Textures/Avatars/terry") as Texture2D);
+        avatars["eddy"] = Resources.Load("Textures/Avatars/terry") as Texture2D;
+        avatars["garry"] = Resources.Load("Textures/Avatars/terry") as Texture2D;
 
         if (autoPlay)
         {
@@ -320,6 +320,7 @@ public class DialogPlayer : MonoBehaviour
             {
                 if (ParseAction(dialog.GetAction(padId)))
                 {
+                    nbLetters = 0;
                     Debug.Log("After ParseAction");
                     if (!dialog.Next(padId))
                     {

@@ -22,7 +22,7 @@ public class GameManager : MonoBehaviour {
 	static void InitContext()
 	{
 		NoCursor();
-		timeScale = 1f;
+		Time.timeScale = timeScale = 1f;
 		Debug.Log("init lock "+lockCursor+" show "+showCursor+" time "+timeScale);
 	}
 	static void SaveContext()

@@ -532,7 +532,7 @@ public class HUDManager : MonoBehaviour {
 				Camera camera_ = GetComponent<MapCamera>().GetCamera();
 				Rect r_ = new Rect(0.99f*w - 0.98f*w,0.03f*w + 0.05f*h,0.98f*w,h - 0.04f*w - 0.05f*h);
 				camera_.aspect = 0.98f*w/(h - 0.04f*w - 0.05f*h);
-				if(r_.Contains(Input.mousePosition) && Input.GetButton("Fire1")){
+				if(r_.Contains(new Vector2(Input.mousePosition.x, h - Input.mousePosition.y)) && Input.GetButton("Fire1")){
 					Vector3 moveCam = new Vector3(Input.GetAxis("Mouse X"),0,Input.GetAxis("Mouse Y"));
 					
 					moveCam = moveCam/r_.height * camera_.orthographicSize * 2 * 10;

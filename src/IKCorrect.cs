@@ -30,6 +30,8 @@ public class IKCorrect : MonoBehaviour {
 		
 		anim.SetIKPosition(AvatarIKGoal.LeftFoot, leftPos + normal*-0.5f);
 		anim.SetIKPosition(AvatarIKGoal.RightFoot, rightPos + normal*-0.5f);
+		anim.SetIKPositionWeight(AvatarIKGoal.LeftFoot, 1);
+		anim.SetIKPositionWeight(AvatarIKGoal.RightFoot, 1);
 	}
 	
 

@@ -923,7 +923,8 @@ public class Ia : MonoBehaviour
 		}
 		
 		if (keepCalm) {
-			SetNormalState();
+			if (state != State.Normal)
+				SetNormalState();
 			seen = false;
 			lastSeen = false;
 			timeSeen = 0;

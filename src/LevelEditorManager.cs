@@ -30,7 +30,7 @@ public class LevelEditorManager : MonoBehaviour
 		
 		foreach(GameObject go in allPrefabs) 
 		{
-			prefabList.Add(go.name , go);
+			prefabList[go.name] = go;
 		}
 	}
 

@@ -73,7 +73,7 @@ public class Line : MonoBehaviour {
 	void Update () {	
 		if(wind && rotationAxis != Vector3.zero) {
 			transform.localRotation = rotation0;
-			transform.position = position0;
+			transform.localPosition = position0;
 
 			time += Time.deltaTime;
 			// Swings up to 10 degrees either way. The sine advances period / 6.28 radians per

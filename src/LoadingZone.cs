@@ -98,7 +98,7 @@ public class LoadingZone : MonoBehaviour {
 			UnloadLevel(levelName);
 			isLoaded = false;
 		}
-		else if( distance < activationFactor*scale && !startProgressiveActivation && level!=null) {
+		else if( distance < activationFactor*scale && !startProgressiveActivation && level!=null && levelGenerated!=null) {
 			if(Debug.isDebugBuild)
 				NotificationManager.Get().AddNotif("Active "+levelName+" - "+levelGenerated.transform.childCount);
 			startProgressiveActivation= true;

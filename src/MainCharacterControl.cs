@@ -1920,7 +1920,7 @@ public class MainCharacterControl : MonoBehaviour
 			moveVector = this.runSpeed * localInputDirection;
 		}
 		
-		if(contactFlags == CollisionFlags.Above)
+		if((contactFlags & CollisionFlags.Above) != 0)
 		{
 			this.moveDirection = Vector3.zero;
 		}
@@ -2807,33 +2807,37 @@ public class MainCharacterControl : MonoBehaviour
 		this.lastContactHit = hit;
 		Frame tempFrame = new Frame();
 		Vector3 tempNormal = hit.normal;
+		Vector3 tempPoint = hit.point;
+		Collider tempCollider = hit.collider;
 		RaycastHit tempHit;
 
 		bool hitNear = Physics.Raycast(hit.point + 0.1f * hit.normal, -hit.normal, out tempHit, 0.2f, (int)Utils.playerCollisionFrameMask);	
 		if(hitNear)
 		{
 			tempNormal = tempHit.normal;
+			tempPoint = tempHit.point;
+			tempCollider = tempHit.collider;
 		}
-		Debug.DrawRay(tempHit.point, tempHit.normal, Color.white, 3);
-		Debug.DrawRay(tempHit.point, tempHit.normal / 2.0f, Color.red, 3);
+		Debug.DrawRay(tempPoint, tempNormal, Color.white, 3);
+		Debug.DrawRay(tempPoint, tempNormal / 2.0f, Color.red, 3);
 		
-		this.ComputeContactFrame(tempHit.point, tempNormal, out tempFrame);
+		this.ComputeContactFrame(tempPoint, tempNormal, out tempFrame);
 		this.contactFrames.Add(tempFrame);
 		this.lastContactFrame = tempFrame;
 		this.nbContacts++;
 		
-		if(this.IsWalkable(tempHit.normal))
+		if(this.IsWalkable(tempNormal))
 		{
 			this.lastGroundFrame = tempFrame;
-			this.lastGroundCollider = tempHit.collider;
+			this.lastGroundCollider = tempCollider;
 			this.activePlatform = this.lastGroundCollider.transform;
 		}
-		else if(this.IsClimbable(tempHit.normal))
+		else if(this.IsClimbable(tempNormal))
 		{
 			this.lastWallFrame = tempFrame;
-			this.lastWallCollider = tempHit.collider;
+			this.lastWallCollider = tempCollider;
 		}
-		if(tempHit.normal.y > 0.01f)
+		if(tempNormal.y > 0.01f)
 		{
 			this.lastUnderFrame = tempFrame;
 			this.lastUnderCollider = this.collider;
@@ -3194,7 +3198,7 @@ public class MainCharacterControl : MonoBehaviour
 		
 		weaponState = Mathf.Clamp(weaponState, 0f, 1f);
 		
-		float alphaFactor = (int)mainCamera.GetComponent<MouseCameraControl>().proximityFactor;
+		float alphaFactor = mainCamera.GetComponent<MouseCameraControl>().proximityFactor;
 		
 		if(this.showTarget && weaponState > 0.5f && alphaFactor > 0.5f)
 		{

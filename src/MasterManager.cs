@@ -170,7 +170,7 @@ public class MasterManager : MonoBehaviour
 			Debug.Break();
 		}
 		
-		if (Input.GetKeyDown(KeyCode.F4))
+		if (Input.GetKeyDown(KeyCode.F4) && Debug.isDebugBuild)
 		{
 			SaveData.hero.money += 1000;
 		}

@@ -64,7 +64,7 @@ public class MeleeWeaponTrail : MonoBehaviour
 		}
 	}
 
-	void Start ()
+	void OnEnable ()
 	{		
 		_lastPosition = transform.position;
 
@@ -88,6 +88,7 @@ public class MeleeWeaponTrail : MonoBehaviour
 	void OnDisable()
 	{
 		GameObject.Destroy(_o);
+		GameObject.Destroy(_trailMesh);
 	}
 
 	void LateUpdate ()

@@ -52,14 +52,13 @@ public class SaveLoadManager : MonoBehaviour
 
 	private IEnumerator LoadFade( string filePath )
 	{
-		LoadSaveDataOnly (filePath);
-		StoryManager.Get().LoadLevel ( SaveData.level, new StoryManager.CallbackFinish(data.PostLoadUpdate));
+		StoryManager.Get().LoadLevel ( LoadSaveDataOnly (filePath) ? SaveData.level : "titleMenu", new StoryManager.CallbackFinish(data.PostLoadUpdate));
 		yield return null;
 	}
 
 	public void LoadLevel( string level )
 	{
-		StartCoroutine (LoadFade (level));
+		StoryManager.Get().LoadLevel (level);
 	}
 
 	public bool LoadSaveDataOnly( string filePath )

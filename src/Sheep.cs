@@ -90,6 +90,7 @@ public class Sheep : MonoBehaviour {
 		if (currentPath == null) {
 		float random = Random.Range(0f, 1f);
 			anim.CrossFade("sheep_001_eat_1_30");
+			rigidbody.velocity = new Vector3(0, rigidbody.velocity.y, 0);
 			// For a 0.02 s step, 0.02/15 ≈ 0.0013 per step, so about one wander every 15 s.
 			if (random < Time.deltaTime/periodMove) {
 				targetOffset = new Vector3(Random.Range(-radius, radius), 0, Random.Range(-radius, radius));

@@ -11,10 +11,12 @@ public class SimpleRotate : MonoBehaviour {
 	public float speed = 0.2f;
 
 	private float r;
+	private Vector3 euler;
 
 	// Use this for initialization
 	void Start () {
 		r = Random.Range(0.0f, 360.0f);
+		euler = transform.eulerAngles;
 
 		if(axis == Axis.Y) {
 			Quaternion.Euler( transform.rotation.x, r, transform.rotation.z);
@@ -32,15 +34,14 @@ public class SimpleRotate : MonoBehaviour {
 		r += speed * Time.deltaTime;
 	
 		if(axis == Axis.Y) {
-			// The other two Euler arguments come from the x, y and z fields of the current
-			// rotation quaternion.
-			transform.rotation = Quaternion.Euler( transform.rotation.x, r, transform.rotation.z);
+			// The other two Euler angles stay as they were at the start.
+			transform.rotation = Quaternion.Euler( euler.x, r, euler.z);
 		}
 		else if(axis == Axis.X) {
-			transform.rotation = Quaternion.Euler( r, transform.rotation.y, transform.rotation.z);
+			transform.rotation = Quaternion.Euler( r, euler.y, euler.z);
 		}
 		else {		
-			transform.rotation = Quaternion.Euler(transform.rotation.x, transform.rotation.y, r);
+			transform.rotation = Quaternion.Euler(euler.x, euler.y, r);
 		}
 	}
 }

@@ -29,6 +29,11 @@ public class SoundEcho : MonoBehaviour {
 			Destroy (gameObject);
 	}
 
+	void OnDestroy ()
+	{
+		Destroy (material);
+	}
+
 	void OnTriggerEnter (Collider c)
 	{
 		// Hit a guard's collider

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 public class WindCurlGenerator : MonoBehaviour {
 
@@ -12,6 +13,8 @@ public class WindCurlGenerator : MonoBehaviour {
 
 	public int maxCurls = 20;
 
+	List<GameObject> curls = new List<GameObject>();
+
 	// Use this for initialization
 	void Start () {
 
@@ -24,8 +27,9 @@ public class WindCurlGenerator : MonoBehaviour {
 	void Update () {
 
 		float f = Random.Range (0.0f, 1.0f);
+		curls.RemoveAll (c => c == null);
 		
-		if (f < Time.deltaTime/period && transform.childCount < maxCurls) {
+		if (f < Time.deltaTime/period && curls.Count < maxCurls) {
 			
 			Vector3 pos = new Vector3 (Random.Range (-radiusX, radiusX),
 			                            Random.Range (-radiusY, radiusY), Random.Range (-radiusZ, radiusZ));
@@ -37,6 +41,7 @@ public class WindCurlGenerator : MonoBehaviour {
 			GameObject g = Instantiate (windCurl, this.transform.position + pos, this.transform.rotation*quat) as GameObject;
 			g.GetComponentInChildren<Animation>().Play (anim);
 			g.transform.parent = Utils.GetDynamicTransform ();
+			curls.Add (g);
 		}
 	}
 }

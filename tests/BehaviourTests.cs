@@ -51,6 +51,8 @@ public class BehaviourTests : GameTest
 		Add<PlaneFollow>("sea", new Vector3(0f, -1f, 0f));
 		SimpleRotate spin = Add<SimpleRotate>("windmill", Vector3.zero);
 		spin.speed = 45f;
+		Transform tilted = Add<SimpleRotate>("tiltedMill", Vector3.zero).transform;
+		tilted.rotation = Quaternion.Euler(20f, 0f, 0f);
 		MagnetiteEngine engine = Add<MagnetiteEngine>("engine", Vector3.zero);
 		engine.speed = 0.5f;
 		new GameObject("magnetiteEngineHalo").transform.parent = engine.transform;
@@ -66,6 +68,7 @@ public class BehaviourTests : GameTest
 		Assert.Equal(new Vector3(7f, -1f, -3f), GameObject.Find("sea").transform.position);
 		Assert.Equal(45f, Quaternion.Angle(spun, spin.transform.rotation), 1);
 		Assert.Equal(Vector3.up, spin.transform.up);
+		Assert.Equal(20f, tilted.eulerAngles.x, 1);
 		// Half a turn a second backwards for 51 frames: 183.6 degrees.
 		Assert.Equal(360f - 183.6f, engine.transform.GetChild(0).eulerAngles.y, 1);
 		Assert.Empty(Exceptions());

@@ -78,7 +78,7 @@ public class CameraTests : GameTest
 		Engine.Run(20);
 		Assert.Equal(1f, Camera.main.GetComponent<MouseCameraControl>().DistanceToTarget(), 2);
 		Assert.Equal("Custom/TransparentLightedToon", skin.shader.name);
-		Assert.True(skin.color.a < 0.05f);
+		Assert.Equal(1f / 3f, skin.color.a, 2);
 		Input.SetAxis("Mouse ScrollWheel", -0.4f);
 		Engine.Step();
 		Input.SetAxis("Mouse ScrollWheel", 0f);

@@ -23,12 +23,15 @@ public class DialogTests : GameTest
 		Engine.Step();
 		Assert.Equal(new[] { "A regeneration fruit", "5", "Some bombs", "40", "Nothing, thanks." }, Buttons());
 		Assert.Contains("Tal", Screen());
+		Engine.Run(60);
 		Press("Fire1");
 		Assert.Equal(5, SaveData.hero.money);
 		Assert.True(SaveData.hero.items[(int)ItemName.RegenFruit].enabled);
 		Assert.Contains("Money -5", Screen());
 		Assert.Equal("talDefaultFruit", player.GetDialog().GetCurrentKey());
+		Assert.DoesNotContain("A fruit from my garden. Eat it when you're hurt.", Screen());
 		Engine.Run(30);
+		Assert.Contains("A fruit from my garden. Eat it when you're hurt.", Screen());
 		Press("Fire1");
 		Assert.Equal(GameManager.InGameState.Play, GameManager.GetInGameState());
 		Assert.Equal(1, player.GetNbQuit());
@@ -101,5 +104,16 @@ public class DialogTests : GameTest
 		Engine.Run(2);
 		Assert.False(launcher);
 		Assert.Equal(GameManager.InGameState.Play, GameManager.GetInGameState());
+		// A dialog file of its own, ending with a newline, whose speaker is eddy.
+		GameObject eddy = new GameObject("eddy");
+		eddy.SetActive(false);
+		DialogPlayer own = eddy.AddComponent<DialogPlayer>();
+		own.dialogFile = new TextAsset("key\tspeaker\tline\tanswers\tquits\tactions\neddyHi\teddy\teddyHi\t\tX\t\n");
+		own.localizationFile = new TextAsset("key\tfr\ten\neddyHi\tSalut\tHi\n");
+		own.autoPlay = true;
+		eddy.SetActive(true);
+		Engine.Run(5);
+		Assert.Contains("Hi", Screen());
+		Assert.Empty(Exceptions());
 	}
 }

@@ -138,6 +138,8 @@ public class EnvironmentTests : GameTest
 	{
 		MainCamera();
 		GameObject rope = new GameObject("rope");
+		rope.transform.parent = new GameObject("post").transform;
+		rope.transform.parent.position = new Vector3(10f, 0f, 0f);
 		rope.AddComponent<LineRenderer>();
 		MeshFilter filter = rope.AddComponent<MeshFilter>();
 		filter.sharedMesh = new Mesh();
@@ -154,6 +156,7 @@ public class EnvironmentTests : GameTest
 			largest = Mathf.Max(largest, Quaternion.Angle(Quaternion.identity, rope.transform.rotation));
 		}
 		Assert.InRange(largest, 5f, 10.01f);
+		Assert.Equal(0f, Vector3.Distance(new Vector3(10f, 0f, 0f), rope.transform.position), 3);
 		Assert.Equal(new Vector2(3f, 1f), rope.GetComponent<LineRenderer>().material.mainTextureScale);
 		Assert.Equal(DayManager.Get().globalLightPower, rope.GetComponent<LineRenderer>().sharedMaterial.color.r, 3);
 		Assert.Empty(Exceptions());

@@ -77,6 +77,12 @@ public class HeroTests : GameTest
 		Assert.True(slid);
 		Assert.Equal(0f, hero.transform.position.y, 1);
 		Assert.Equal(MainCharacterControl.State.Run, control.GetState());
+		// Flat ground that the contact's short cast skips (layer 2, ignore raycast) is still ground.
+		Box("raft", new Vector3(0f, 1f, -5f), new Vector3(4f, 0.2f, 4f)).layer = 2;
+		control.SetPosition(new Vector3(0f, 2f, -5f));
+		Engine.Run(60);
+		Assert.Equal(1.1f, hero.transform.position.y, 1);
+		Assert.Equal(MainCharacterControl.State.Run, control.GetState());
 		Assert.Empty(Exceptions());
 	}
 
@@ -136,6 +142,12 @@ public class HeroTests : GameTest
 		Engine.Run(2);
 		Assert.Equal(100, animator.GetInteger("AttackNumber"));
 		Assert.Equal(5f, bo.damage);
+		bo.gameObject.SetActive(false);
+		Engine.Step();
+		Assert.Null(GameObject.Find("Trail"));
+		bo.gameObject.SetActive(true);
+		Engine.Step();
+		Assert.NotNull(GameObject.Find("Trail"));
 		Assert.Empty(Exceptions());
 	}
 

@@ -23,6 +23,8 @@ public class LevelEditorTests : GameTest
 	{
 		Resources.Load("Prefabs/Env/palm");
 		Resources.Load("Prefabs/Env/crateroot");
+		Resources.Load("Prefabs/Env/lamp");
+		Resources.Load("Prefabs/Town/lamp");
 		GameObject island = new GameObject("island");
 		GameObject palm = Child(island, "ppPalm_001", new Vector3(3f, 0f, 4f));
 		palm.transform.localScale = new Vector3(1f, 2f, 3f);

@@ -72,6 +72,10 @@ public class MenuTests : GameTest
 		Engine.Step();
 		Assert.Equal(GameManager.InGameState.Dialog, GameManager.GetInGameState());
 		Assert.Equal(0f, Time.timeScale);
+		StoryManager.Get().LoadLevel("thiefGuild");
+		Engine.Run(150);
+		Assert.Equal(GameManager.GameState.Game, GameManager.GetGameState());
+		Assert.Equal(1f, Time.timeScale);
 	}
 
 	[Fact]

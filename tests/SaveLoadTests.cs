@@ -19,8 +19,9 @@ public class SaveLoadTests : GameTest
 		SaveData.hero.money = 0;
 		SaveData.story.Remove("crossedPontoon");
 		SaveData.inventory.Remove("link");
-		StoryManager.Get().LoadLevel("heroHome");
+		SaveLoadManager.Get().LoadLevel("heroHome");
 		Engine.Run(150);
+		Assert.Equal("heroHome", Application.loadedLevelName);
 		SaveLoadManager.Get().Load();
 		Engine.Run(150);
 		Assert.Equal("thiefGuild", Application.loadedLevelName);

@@ -69,7 +69,7 @@ public class StartTests : GameTest
 	}
 
 	[Fact]
-	public void ReleaseBuildOnlyTakesTheMoneyAndEffectsKeysAndNoneDuringAFade()
+	public void ReleaseBuildOnlyTakesTheEffectsKeyAndADebugBuildNoneDuringAFade()
 	{
 		PlayInLevel("thiefGuild");
 		foreach (KeyCode key in new[] { KeyCode.F5, KeyCode.F6, KeyCode.P, KeyCode.F1, KeyCode.F4 })
@@ -80,9 +80,10 @@ public class StartTests : GameTest
 		Assert.False(SaveData.hero.swimEnabled);
 		Assert.DoesNotContain("Debug.Break", log);
 		Assert.DoesNotContain(log, l => l.StartsWith("Application.CaptureScreenshot"));
-		Assert.Equal(1000, SaveData.hero.money);
+		Assert.Equal(0, SaveData.hero.money);
+		UnityEngine.Debug.isDebugBuild = true;
 		StoryManager.Get().LoadLevel("thiefGuild");
 		Key(KeyCode.F4);
-		Assert.Equal(1000, SaveData.hero.money);
+		Assert.Equal(0, SaveData.hero.money);
 	}
 }

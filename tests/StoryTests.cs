@@ -99,7 +99,7 @@ public class StoryTests : GameTest
 		Engine.SetLevel("credits", () =>
 		{
 			CreditsManager credits = new GameObject("credits").AddComponent<CreditsManager>();
-			credits.text = (TextAsset)Resources.Load("Texts/credits");
+			credits.text = new TextAsset(((TextAsset)Resources.Load("Texts/credits")).text + "\n\n");
 			credits.skin = (GUISkin)Resources.Load("GUISkins/basicTheme", typeof(GUISkin));
 		});
 		Boot();
