@@ -211,7 +211,7 @@ public class MainCharacterControl : MonoBehaviour
 			MouseCameraControl cameraControl = this.mainCamera.GetComponent<MouseCameraControl>();
 			cameraControl.SetBuzz(0.1f, 0.5f);
 			
-			GameObject echo = Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), this.transform.position + Vector3.up, Quaternion.identity) as GameObject;
+			GameObject echo = Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), this.transform.position + Vector3.up, Quaternion.identity);
 			echo.GetComponent<SoundEcho>().radius = 5f;
 			Utils.Instantiate("Prefabs/Effects/Particles/hitBurst", this.transform.position + Vector3.up * controller.height, Quaternion.identity);
 			
@@ -318,17 +318,17 @@ public class MainCharacterControl : MonoBehaviour
 		
 		this.HideAllHeldItems();
 		
-		this.autoAim = Utils.Instantiate("Prefabs/Utils/autoAim") as GameObject;
+		this.autoAim = Utils.Instantiate("Prefabs/Utils/autoAim");
 		this.autoAim.transform.localScale = Vector3.zero;
-		this.target[(int)ItemName.Arrow] = Utils.Instantiate("Prefabs/Utils/bowTarget") as GameObject;
+		this.target[(int)ItemName.Arrow] = Utils.Instantiate("Prefabs/Utils/bowTarget");
 		this.target[(int)ItemName.Arrow].transform.localScale = Vector3.zero;
-		this.target[(int)ItemName.Stones] = Utils.Instantiate("Prefabs/Utils/slingshotTarget") as GameObject;
+		this.target[(int)ItemName.Stones] = Utils.Instantiate("Prefabs/Utils/slingshotTarget");
 		this.target[(int)ItemName.Stones].transform.localScale = Vector3.zero;
-		this.target[(int)ItemName.Grapple] = Utils.Instantiate("Prefabs/Utils/grappleTarget") as GameObject;
+		this.target[(int)ItemName.Grapple] = Utils.Instantiate("Prefabs/Utils/grappleTarget");
 		this.target[(int)ItemName.Grapple].transform.localScale = Vector3.zero;
-		this.target[(int)ItemName.Bomb] = Utils.Instantiate("Prefabs/Utils/bombTarget") as GameObject;
+		this.target[(int)ItemName.Bomb] = Utils.Instantiate("Prefabs/Utils/bombTarget");
 		this.target[(int)ItemName.Bomb].transform.localScale = Vector3.zero;
-		this.target[(int)ItemName.RegenFruit] = Utils.Instantiate("Prefabs/Utils/bombTarget") as GameObject;
+		this.target[(int)ItemName.RegenFruit] = Utils.Instantiate("Prefabs/Utils/bombTarget");
 		this.target[(int)ItemName.RegenFruit].transform.localScale = Vector3.zero;
 		
 		this.renderers = this.GetComponentsInChildren<MeshRenderer>();
@@ -347,7 +347,7 @@ public class MainCharacterControl : MonoBehaviour
 		if(heldItem[(int)i] && SaveData.hero.items[(int)i].enabled)
 		{
 			heldItem[(int)i].transform.localScale = Vector3.one;
-			Weapon weaponContact = heldItem[(int)i].GetComponent<Weapon>() as Weapon;
+			Weapon weaponContact = heldItem[(int)i].GetComponent<Weapon>();
 			if(weaponContact)
 			{
 				weaponContact.selected = true;
@@ -364,7 +364,7 @@ public class MainCharacterControl : MonoBehaviour
 		if(heldItem[(int)i])
 		{
 			heldItem[(int)i].transform.localScale = Vector3.zero;
-			Weapon weaponContact = heldItem[(int)i].GetComponent<Weapon>() as Weapon;
+			Weapon weaponContact = heldItem[(int)i].GetComponent<Weapon>();
 			if(weaponContact)
 			{
 				weaponContact.selected = false;
@@ -430,7 +430,7 @@ public class MainCharacterControl : MonoBehaviour
 		this.hasDrown = false;
 		this.StandUp();
 		this.SetRunSmokeRate(0f);
-		MeleeWeaponTrail [] meleeweapontrail = (MeleeWeaponTrail[])heldItem[(int)ItemName.Bo].GetComponentsInChildren<MeleeWeaponTrail>();
+		MeleeWeaponTrail [] meleeweapontrail = heldItem[(int)ItemName.Bo].GetComponentsInChildren<MeleeWeaponTrail>();
 		foreach(MeleeWeaponTrail w in meleeweapontrail)
 		{
 		    w.Emit=false;
@@ -913,11 +913,11 @@ public class MainCharacterControl : MonoBehaviour
 		RaycastHit downRightHit;
 		float largeDistance = controller.radius * 3;
 		
-		if(Physics.Raycast(position + transform.up * controller.radius, -transform.up, out downHit, largeDistance, (int)Utils.playerContactMoveMask)	&& IsWalkable(downHit.normal)
-		|| Physics.Raycast(position + (transform.up - transform.forward) * controller.radius, -transform.up, out downBackHit, largeDistance, (int)Utils.playerContactMoveMask)	&& IsWalkable(downBackHit.normal)
-		|| Physics.Raycast(position + (transform.up + transform.forward) * controller.radius, -transform.up, out downFrontHit, largeDistance, (int)Utils.playerContactMoveMask)	&& IsWalkable(downFrontHit.normal)
-		|| Physics.Raycast(position + (transform.up - transform.right) * controller.radius, -transform.up, out downLeftHit, largeDistance, (int)Utils.playerContactMoveMask)	&& IsWalkable(downLeftHit.normal)
-		|| Physics.Raycast(position + (transform.up + transform.right) * controller.radius, -transform.up, out downRightHit, largeDistance, (int)Utils.playerContactMoveMask)	&& IsWalkable(downRightHit.normal)	)
+		if(Physics.Raycast(position + transform.up * controller.radius, -transform.up, out downHit, largeDistance, Utils.playerContactMoveMask)	&& IsWalkable(downHit.normal)
+		|| Physics.Raycast(position + (transform.up - transform.forward) * controller.radius, -transform.up, out downBackHit, largeDistance, Utils.playerContactMoveMask)	&& IsWalkable(downBackHit.normal)
+		|| Physics.Raycast(position + (transform.up + transform.forward) * controller.radius, -transform.up, out downFrontHit, largeDistance, Utils.playerContactMoveMask)	&& IsWalkable(downFrontHit.normal)
+		|| Physics.Raycast(position + (transform.up - transform.right) * controller.radius, -transform.up, out downLeftHit, largeDistance, Utils.playerContactMoveMask)	&& IsWalkable(downLeftHit.normal)
+		|| Physics.Raycast(position + (transform.up + transform.right) * controller.radius, -transform.up, out downRightHit, largeDistance, Utils.playerContactMoveMask)	&& IsWalkable(downRightHit.normal)	)
 		{
 			return true;
 		}
@@ -930,14 +930,12 @@ public class MainCharacterControl : MonoBehaviour
 		climbObjectivePoint = Vector3.zero;
 		climbObjectiveNormal = Vector3.zero;
 		
-		bool out1 = this.nbContacts > 0
+		return this.nbContacts > 0
 					&& (this.lastContactHit.gameObject.tag == "Climbable")
 					&& SaveData.hero.climbForce > 0
 					&& this.timeInAir > this.timeInAirBeforeClimb
 					&& this.IsClimbable(-this.lastContactFrame.forward)
 					&& this.CheckFinalClimbPosition(point, direction, out climbObjectivePoint, out climbObjectiveNormal);
-		
-		return out1;
 	}
 	
 	// Contact and frame computing functions
@@ -1003,7 +1001,7 @@ public class MainCharacterControl : MonoBehaviour
 	// Call a controller move
 	private CollisionFlags CharacterMove(Vector3 direction)
 	{
-		bool isColliderBelow = Physics.Raycast(this.transform.position, -Vector3.up, 0.2f, (int)Utils.playerContactMoveMask);
+		bool isColliderBelow = Physics.Raycast(this.transform.position, -Vector3.up, 0.2f, Utils.playerContactMoveMask);
 		if(this.controller.enabled
 			&& !this.lastGroundFrame.contact && !isColliderBelow)
 		{
@@ -1118,11 +1116,11 @@ public class MainCharacterControl : MonoBehaviour
 		float climbmBottomUpDistance;
 		upmBottomPosition -= direction * this.GetRaycastOffsetAndDistance(position, upmBottomPosition, out climbmBottomUpDistance);
 		
-		contact1 = Physics.Raycast(up1Position, direction, out hit, climb1UpDistance, (int)Utils.playerClimbMask);
-		contact2 = Physics.Raycast(up2Position, direction, out hit2, climb2UpDistance, (int)Utils.playerClimbMask);
-		contact3 = Physics.Raycast(up3Position, direction, out hit3, climb3UpDistance, (int)Utils.playerClimbMask);
-		contactMiddle1 = Physics.Raycast(upmTopPosition, direction, out hitmTop, climbmTopUpDistance, (int)Utils.playerClimbMask);
-		contactMiddle2 = Physics.Raycast(upmBottomPosition, direction, climbmBottomUpDistance, (int)Utils.playerClimbMask);
+		contact1 = Physics.Raycast(up1Position, direction, out hit, climb1UpDistance, Utils.playerClimbMask);
+		contact2 = Physics.Raycast(up2Position, direction, out hit2, climb2UpDistance, Utils.playerClimbMask);
+		contact3 = Physics.Raycast(up3Position, direction, out hit3, climb3UpDistance, Utils.playerClimbMask);
+		contactMiddle1 = Physics.Raycast(upmTopPosition, direction, out hitmTop, climbmTopUpDistance, Utils.playerClimbMask);
+		contactMiddle2 = Physics.Raycast(upmBottomPosition, direction, climbmBottomUpDistance, Utils.playerClimbMask);
 		
 		if(	!contact1 || !contact3 || !contact2
 			|| !contactMiddle1 || !contactMiddle2
@@ -1152,10 +1150,10 @@ public class MainCharacterControl : MonoBehaviour
 		}
 		
 		correctedNormal = -newNormal2;
-		Vector3 tempvecctor = new Vector3(correctedNormal.x, 0, correctedNormal.z);
-		tempvecctor.Normalize();
+		Vector3 horizontalNormal = new Vector3(correctedNormal.x, 0, correctedNormal.z);
+		horizontalNormal.Normalize();
 		
-		correctedPosition = 0.5f * (hit2.point + hit3.point) - controllerRadius * Vector3.up + (controllerRadius + distanceToWall) * tempvecctor;
+		correctedPosition = 0.5f * (hit2.point + hit3.point) - controllerRadius * Vector3.up + (controllerRadius + distanceToWall) * horizontalNormal;
 		if(checkMoveDistance)
 		{
 			float dirDotNormal = Vector3.Dot(newNormal2, transform.forward);
@@ -1170,7 +1168,7 @@ public class MainCharacterControl : MonoBehaviour
 			}
 		}
 		
-		if(Physics.CheckCapsule(correctedPosition + Vector3.up * controllerRadius, correctedPosition + Vector3.up * (controllerHeight - controllerRadius), controllerRadius, (int)Utils.playerClimbWaterTest))
+		if(Physics.CheckCapsule(correctedPosition + Vector3.up * controllerRadius, correctedPosition + Vector3.up * (controllerHeight - controllerRadius), controllerRadius, Utils.playerClimbWaterTest))
 		{
 			return false;
 		}
@@ -1192,12 +1190,12 @@ public class MainCharacterControl : MonoBehaviour
 	// Simple raycast tester
 	private bool RoofAboveHead(Vector3 position, float distY)
 	{
-		RaycastHit hit0;
-		bool out0 = Physics.Raycast(position, meshTransform.up, out hit0, distY / meshTransform.up.y, (int)Utils.playerClimbMask);
+		RaycastHit hitAbove;
+		bool hasHitAbove = Physics.Raycast(position, meshTransform.up, out hitAbove, distY / meshTransform.up.y, Utils.playerClimbMask);
 		Debug.DrawLine(position, position + distY * transform.up, Color.magenta, 2f);
-		Debug.Log("roof : " + out0 + " " + IsRoof(hit0.normal));
+		Debug.Log("roof : " + hasHitAbove + " " + IsRoof(hitAbove.normal));
 		
-		return out0 && IsRoof(hit0.normal);
+		return hasHitAbove && IsRoof(hitAbove.normal);
 	}
 	
 	private bool RoofAboveHead(Vector3 position)
@@ -1217,8 +1215,8 @@ public class MainCharacterControl : MonoBehaviour
 		
 		for(int i = -1; i < 2; i++)
 		{
-			bool test1 = Physics.Raycast(position + i * tempRadius * right, up, tempHeight, (int)Utils.playerClimbMask);
-			bool test2 = Physics.Raycast(position + i * tempRadius * right + up * tempHeight, -up, tempHeight, (int)Utils.playerClimbMask);
+			bool test1 = Physics.Raycast(position + i * tempRadius * right, up, tempHeight, Utils.playerClimbMask);
+			bool test2 = Physics.Raycast(position + i * tempRadius * right + up * tempHeight, -up, tempHeight, Utils.playerClimbMask);
 			if(test1 || test2)
 			{
 				return false;
@@ -1316,7 +1314,7 @@ public class MainCharacterControl : MonoBehaviour
 		// Get run Normal
 		RaycastHit hitDown;
 		Vector3 actualRunNormal = Vector3.up;
-		bool hasHitBelow = Physics.Raycast(this.transform.position + 0.1f * Vector3.up, -Vector3.up, out hitDown, 0.5f, (int)Utils.playerContactMoveMask);
+		bool hasHitBelow = Physics.Raycast(this.transform.position + 0.1f * Vector3.up, -Vector3.up, out hitDown, 0.5f, Utils.playerContactMoveMask);
 		if(hasHitBelow)
 		{
 			actualRunNormal = hitDown.normal;
@@ -1353,7 +1351,7 @@ public class MainCharacterControl : MonoBehaviour
 	{
 		Vector3 lowerSpherePos = point + Vector3.up * this.controller.radius; 
 		Vector3 upperSpherePos = point + Vector3.up * (this.controller.height - this.controller.radius);
-		bool standup = Physics.CheckCapsule(lowerSpherePos, upperSpherePos, this.controller.radius, (int)Utils.playerContactCrouchMask);
+		bool standup = Physics.CheckCapsule(lowerSpherePos, upperSpherePos, this.controller.radius, Utils.playerContactCrouchMask);
 		return !standup;
 	}
 	
@@ -1362,7 +1360,7 @@ public class MainCharacterControl : MonoBehaviour
 	{
 		Vector3 lowerSpherePos = point + Vector3.up * this.controller.radius; 
 		Vector3 upperSpherePos = point + Vector3.up * (height - this.controller.radius);
-		bool standup = Physics.CheckCapsule(lowerSpherePos, upperSpherePos, this.controller.radius, (int)Utils.playerContactCrouchMask);
+		bool standup = Physics.CheckCapsule(lowerSpherePos, upperSpherePos, this.controller.radius, Utils.playerContactCrouchMask);
 		return !standup;
 	}
 	
@@ -1545,10 +1543,10 @@ public class MainCharacterControl : MonoBehaviour
 		bool hasHitBelow;
 		float distDown = this.controller.height - this.controller.radius + this.marginValue + 0.5f;
 		Vector3 spherePosition = this.transform.position + (this.controller.height - this.controller.radius) * Vector3.up;
-		hasHitBelow = Physics.SphereCast(spherePosition, this.controller.radius, -Vector3.up, out hitDown, distDown, (int)Utils.playerContactMoveMask);
+		hasHitBelow = Physics.SphereCast(spherePosition, this.controller.radius, -Vector3.up, out hitDown, distDown, Utils.playerContactMoveMask);
 		if(hasHitBelow)
 		{
-			Physics.Raycast(hitDown.point + 0.1f * hitDown.normal, -hitDown.normal, out hitDown, 0.2f, (int)Utils.playerContactMoveMask);
+			Physics.Raycast(hitDown.point + 0.1f * hitDown.normal, -hitDown.normal, out hitDown, 0.2f, Utils.playerContactMoveMask);
 			Debug.DrawRay(hitDown.point, hitDown.normal, Color.magenta, 10.0f);
 		}
 
@@ -2051,7 +2049,7 @@ public class MainCharacterControl : MonoBehaviour
 			this.heldItem[(int)ItemName.Bo].GetComponent<BoxCollider>().size = new Vector3(1.0f, 2.5f, 1.0f);
 			this.heldItem[(int)ItemName.Bo].GetComponent<Weapon>().impactPower = 6.0f;	
 			this.heldItem[(int)ItemName.Bo].GetComponent<Weapon>().damage = 5;
-			MeleeWeaponTrail [] meleeWeaponTrails = (MeleeWeaponTrail[])heldItem[(int)ItemName.Bo].GetComponentsInChildren<MeleeWeaponTrail>();
+			MeleeWeaponTrail [] meleeWeaponTrails = heldItem[(int)ItemName.Bo].GetComponentsInChildren<MeleeWeaponTrail>();
 			foreach(MeleeWeaponTrail w in meleeWeaponTrails)
 			{
 				w.Emit = (animator.GetFloat("AttackHitR") > 0);
@@ -2067,7 +2065,7 @@ public class MainCharacterControl : MonoBehaviour
 		
 		if(this.animator.GetFloat("AttackEnd") > 0.0f && lastAttackEnd <= 0.0f)
 		{
-			MeleeWeaponTrail [] meleeweapontrail = (MeleeWeaponTrail[])heldItem[(int)ItemName.Bo].GetComponentsInChildren<MeleeWeaponTrail>();
+			MeleeWeaponTrail [] meleeweapontrail = heldItem[(int)ItemName.Bo].GetComponentsInChildren<MeleeWeaponTrail>();
 			foreach(MeleeWeaponTrail w in meleeweapontrail)
 			{
 				w.Emit = false;
@@ -2811,7 +2809,7 @@ public class MainCharacterControl : MonoBehaviour
 		Collider tempCollider = hit.collider;
 		RaycastHit tempHit;
 
-		bool hitNear = Physics.Raycast(hit.point + 0.1f * hit.normal, -hit.normal, out tempHit, 0.2f, (int)Utils.playerCollisionFrameMask);	
+		bool hitNear = Physics.Raycast(hit.point + 0.1f * hit.normal, -hit.normal, out tempHit, 0.2f, Utils.playerCollisionFrameMask);	
 		if(hitNear)
 		{
 			tempNormal = tempHit.normal;
@@ -3010,7 +3008,7 @@ public class MainCharacterControl : MonoBehaviour
 		
 		this.weapon = this.heldItem[(int)item].transform.position;
 		Vector3 shootCenter;
-		GameObject target2 = null;
+		GameObject centerObject = null;
 		RaycastHit hitCenter;
 		bool hasHitCenter = false;
 		
@@ -3018,7 +3016,7 @@ public class MainCharacterControl : MonoBehaviour
 		{
 			hasHitCenter = true;
 			centerPoint = autoAimTarget.position + Vector3.up;
-			target2 = this.autoAimTarget.gameObject;
+			centerObject = this.autoAimTarget.gameObject;
 			this.weapon2target = centerPoint - this.weapon;
 			this.weapon2target.Normalize();
 		}
@@ -3026,13 +3024,13 @@ public class MainCharacterControl : MonoBehaviour
 		{
 			Ray rayCenter = Camera.main.ScreenPointToRay(new Vector3(Screen.width/2, Screen.height * (1f - this.targetHeightCoeff), 0));
 			
-			hasHitCenter = Physics.Raycast(rayCenter, out hitCenter, 3000.0f, (int)Utils.playerAimMask);
+			hasHitCenter = Physics.Raycast(rayCenter, out hitCenter, 3000.0f, Utils.playerAimMask);
 			if(hasHitCenter)
 			{
 				this.weapon2target = hitCenter.point - this.weapon;
 				this.weapon2target.Normalize();
 				centerPoint = hitCenter.point;
-				target2 = hitCenter.collider.gameObject;
+				centerObject = hitCenter.collider.gameObject;
 			}
 			else
 			{
@@ -3045,13 +3043,13 @@ public class MainCharacterControl : MonoBehaviour
 		if(hasHitCenter)
 		{
 			RaycastHit tempHit;
-			bool hitPointModified = Physics.Raycast(this.weapon, this.weapon2target, out tempHit, items[(int)item].range, (int)Utils.playerAimMask);	
+			bool hitPointModified = Physics.Raycast(this.weapon, this.weapon2target, out tempHit, items[(int)item].range, Utils.playerAimMask);	
 			if(hitPointModified)
 			{
 				shootCenter = tempHit.point;
 				this.weaponDistance = tempHit.distance;
 				bool pathBlocked = false;
-				if(Utils.GetUpperTaggedObject(target2) != Utils.GetUpperTaggedObject(tempHit.collider.gameObject))
+				if(Utils.GetUpperTaggedObject(centerObject) != Utils.GetUpperTaggedObject(tempHit.collider.gameObject))
 				{
 					if( (centerPoint - shootCenter).magnitude > 0.05f )
 					{
@@ -3077,9 +3075,9 @@ public class MainCharacterControl : MonoBehaviour
 						Vector3 startBottomSphereCenter = this.transform.position + (this.controller.height * (0.5f - pointingHeight / 2f) + this.controller.radius) * Vector3.up;
 						Vector3 startTopSphereCenter = this.transform.position + (this.controller.height * (0.5f + pointingHeight / 2f) - this.controller.radius) * Vector3.up;
 						
-						float dineosh = Mathf.Sqrt((this.controller.height * pointingHeight/2f) * (this.controller.height * pointingHeight/2f) + 2 * this.controller.radius * this.controller.radius);
+						float maxInterDist = Mathf.Sqrt((this.controller.height * pointingHeight/2f) * (this.controller.height * pointingHeight/2f) + 2 * this.controller.radius * this.controller.radius);
 						
-						bool target2ImpactIsPossible = Physics.CapsuleCast(startBottomSphereCenter, startTopSphereCenter, this.controller.radius, transform2target, out backHit, transform2target.magnitude, (int)Utils.playerGrapleCastMask);
+						bool target2ImpactIsPossible = Physics.CapsuleCast(startBottomSphereCenter, startTopSphereCenter, this.controller.radius, transform2target, out backHit, transform2target.magnitude, Utils.playerGrapleCastMask);
 						
 						Debug.Log(Time.time + " contact " + target2ImpactIsPossible);
 						
@@ -3087,9 +3085,9 @@ public class MainCharacterControl : MonoBehaviour
 						{
 						    Debug.DrawLine(backHit.point, backHit.point + backHit.normal, Color.red);
 						    Debug.DrawLine(this.targetPoint, this.targetPoint + this.targetNormal, Color.yellow);
-						    Debug.Log(Time.time + " contact at " + backHit.point + " target " + (this.targetPoint + this.controller.height/2f * Vector3.up) + " dist" + (backHit.point - (this.targetPoint + this.controller.height/2f * Vector3.up)).magnitude + " max " + dineosh);
+						    Debug.Log(Time.time + " contact at " + backHit.point + " target " + (this.targetPoint + this.controller.height/2f * Vector3.up) + " dist" + (backHit.point - (this.targetPoint + this.controller.height/2f * Vector3.up)).magnitude + " max " + maxInterDist);
 						    float interDist = (backHit.point - (this.targetPoint + this.controller.height/2f * Vector3.up)).magnitude;
-						    if(interDist > dineosh)
+						    if(interDist > maxInterDist)
 						    {
 							    this.weaponDistance = -1f;
 						    }
