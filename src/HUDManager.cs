@@ -431,7 +431,7 @@ public class HUDManager : MonoBehaviour {
 			
 			GUI.skin.toggle = GUI.skin.button;
 			
-			int guid1 = SaveData.menu.linkCurrentMenu;
+			int previousMenu = SaveData.menu.linkCurrentMenu;
 			padIdMax = 3;
 			if(Utils.PadToggle(new Rect(0.01f*w, 0.01f*w, 0.2f*w, 0.05f*h), SaveData.menu.linkCurrentMenu == 0, globalLocalization.GetLine("linkMissions"),0,padId,click)){
 				SaveData.menu.linkCurrentMenu = 0;
@@ -443,7 +443,7 @@ public class HUDManager : MonoBehaviour {
 				SaveData.menu.linkCurrentMenu = 2;
 			}
 			
-			if(SaveData.menu.linkCurrentMenu != guid1){
+			if(SaveData.menu.linkCurrentMenu != previousMenu){
 				Utils.Instantiate(clickSound);
 			}
 			if(SaveData.menu.linkCurrentMenu == 0){
@@ -452,12 +452,12 @@ public class HUDManager : MonoBehaviour {
 				GUI.DrawTexture(new Rect(0.36f*w,0.03f*w + 0.05f*h,0.01f*w,h - 0.04f*w - 0.05f*h), selectedBackgroundTex);
 				
 				int id_ = 0;
-				int id2_ = 0;
+				int row_ = 0;
 				GUI.skin.button.alignment = TextAnchor.MiddleLeft;
-				int p1 = SaveData.menu.linkCurrentMission;
+				int previousMission = SaveData.menu.linkCurrentMission;
 				foreach(Mission mission in missions){
 					if(mission.enabled){
-						bool missionSelected = GUI.Toggle(new Rect(0.01f*w, 0.03f*w + 0.05f*h + (id2_)*(0.05f*h + 0.01f*w),
+						bool missionSelected = GUI.Toggle(new Rect(0.01f*w, 0.03f*w + 0.05f*h + (row_)*(0.05f*h + 0.01f*w),
 							0.35f*w, 0.05f*h), (id_ == SaveData.menu.linkCurrentMission), globalLocalization.GetLine(missions[id_].name));
 						if(id_ == SaveData.menu.linkCurrentMission){
 							missions[id_].read = true;
@@ -466,14 +466,14 @@ public class HUDManager : MonoBehaviour {
 							SaveData.menu.linkCurrentMission = id_;
 						}
 						if(missions[id_].done){
-							GUI.DrawTexture(new Rect(0.35f*w - 0.07f*h, 0.03f*w + 0.05f*h + (id2_)*(0.05f*h + 0.01f*w), 0.05f*h, 0.05f*h), validIcon);
+							GUI.DrawTexture(new Rect(0.35f*w - 0.07f*h, 0.03f*w + 0.05f*h + (row_)*(0.05f*h + 0.01f*w), 0.05f*h, 0.05f*h), validIcon);
 						}
 						
-						id2_++;
+						row_++;
 					}
 					id_++;
 				}
-				if(p1 != SaveData.menu.linkCurrentMission){
+				if(previousMission != SaveData.menu.linkCurrentMission){
 					Utils.Instantiate(clickSound);
 				}
 				
@@ -557,26 +557,26 @@ public class HUDManager : MonoBehaviour {
 		}
 		
 		GameObject[] npcs = GameObject.FindGameObjectsWithTag("NPC");
-		foreach(GameObject guard in npcs){
-			Vector3 worldPos = camera_.WorldToScreenPoint(guard.transform.position);
-			linkPos = new Vector2(worldPos.x*w/camera_.pixelWidth,h*(1-worldPos.y/camera_.pixelHeight));
+		foreach(GameObject npc in npcs){
+			Vector3 screenPos = camera_.WorldToScreenPoint(npc.transform.position);
+			linkPos = new Vector2(screenPos.x*w/camera_.pixelWidth,h*(1-screenPos.y/camera_.pixelHeight));
 			if(linkPos.x > 0 && linkPos.x < w && linkPos.y > 0 && linkPos.y < h){
 				GUI.DrawTexture(new Rect(x + linkPos.x-iconSize/2,y + linkPos.y-iconSize/2,iconSize,iconSize), mapNPCIcon);
 			}
 		}
 		
 		GameObject[] mapPoints = GameObject.FindGameObjectsWithTag("MapPoint");
-		foreach(GameObject guard in mapPoints){
-			string mapName_ = guard.GetComponent<MapPoint>().mapName;
+		foreach(GameObject mapPoint in mapPoints){
+			string mapName_ = mapPoint.GetComponent<MapPoint>().mapName;
 			if(!SaveData.story.ContainsKey(mapName_ + "Map")){
 				continue;
 			}
 			
-			Vector3 worldPos = camera_.WorldToScreenPoint(guard.transform.position);
-			linkPos = new Vector2(worldPos.x*w/camera_.pixelWidth,h*(1-worldPos.y/camera_.pixelHeight));
+			Vector3 screenPos = camera_.WorldToScreenPoint(mapPoint.transform.position);
+			linkPos = new Vector2(screenPos.x*w/camera_.pixelWidth,h*(1-screenPos.y/camera_.pixelHeight));
 			if(linkPos.x > 0 && linkPos.x < w && linkPos.y > 0 && linkPos.y < h){
 				GUI.DrawTexture(new Rect(x + linkPos.x-iconSize/2,y + linkPos.y-iconSize/2,iconSize,iconSize), mapPointIcon);
-				string name_ = MasterManager.Get().globalLocalization.GetLine(guard.GetComponent<MapPoint>().nameKey);
+				string name_ = MasterManager.Get().globalLocalization.GetLine(mapPoint.GetComponent<MapPoint>().nameKey);
 				skin.button.fontSize = (int)(24*MasterManager.fontFactor*Screen.height);
 				float buttonWidth = name_.Length * 0.015f * h;
 				float buttonHeight = 0.03f * h;
@@ -588,8 +588,8 @@ public class HUDManager : MonoBehaviour {
 		skin.button.fontSize = (int)(32*MasterManager.fontFactor*Screen.height);
 		GameObject[] savePoints = GameObject.FindGameObjectsWithTag("SavePoint");
 		foreach(GameObject savepoint in savePoints){
-			Vector3 worldPos = camera_.WorldToScreenPoint(savepoint.transform.position);
-			linkPos = new Vector2(worldPos.x*w/camera_.pixelWidth,h*(1-worldPos.y/camera_.pixelHeight));
+			Vector3 screenPos = camera_.WorldToScreenPoint(savepoint.transform.position);
+			linkPos = new Vector2(screenPos.x*w/camera_.pixelWidth,h*(1-screenPos.y/camera_.pixelHeight));
 			if(linkPos.x > 0 && linkPos.x < w && linkPos.y > 0 && linkPos.y < h){
 				GUI.DrawTexture(new Rect(x + linkPos.x-iconSize/2,y + linkPos.y-iconSize/2,iconSize,iconSize), mapActionIcon);
 			}

@@ -129,7 +129,7 @@ public class Ia : MonoBehaviour
 			
 			Camera.main.GetComponent<MouseCameraControl>().SetBuzz(Utils.PowerFromDistanceToCam(30, transform.position)*0.1f, 0.5f); // for now, the acceleration is the strength
 			
-			GameObject echo = (GameObject) Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), transform.position + Vector3.up, Quaternion.identity);
+			GameObject echo = Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), transform.position + Vector3.up, Quaternion.identity);
 			echo.GetComponent<SoundEcho>().radius = 5;
 
 			Utils.Instantiate("Prefabs/Effects/Particles/hitBurst", transform.position+Vector3.up, Quaternion.identity);
@@ -365,20 +365,20 @@ public class Ia : MonoBehaviour
 		Transform hand = transform.Find("pirate/Armature/root/spine1/spine2/spine3/shoulder_r/upperArm_r/lowerArm_r/hand_r/handWeapon");
 		if (rangePref == WeaponType.Anchor || meleePref == WeaponType.Anchor) {
 
-			hungWeapon[(int)WeaponType.Anchor] = (GameObject) Utils.Instantiate(Resources.Load("Prefabs/Items/anchorRoot"));
+			hungWeapon[(int)WeaponType.Anchor] = Utils.Instantiate(Resources.Load("Prefabs/Items/anchorRoot"));
 			hungWeapon[(int)WeaponType.Anchor].transform.parent = back;
 			hungWeapon[(int)WeaponType.Anchor].transform.localRotation = Quaternion.Euler(0, 90, 90);
 			hungWeapon[(int)WeaponType.Anchor].transform.localPosition = Vector3.zero;
 			DestroyObject(hungWeapon[(int)WeaponType.Anchor].collider);
 			
-			heldWeapon[(int)WeaponType.Anchor] = (GameObject) Utils.Instantiate(Resources.Load("Prefabs/Items/anchorRoot"));
+			heldWeapon[(int)WeaponType.Anchor] = Utils.Instantiate(Resources.Load("Prefabs/Items/anchorRoot"));
 			heldWeapon[(int)WeaponType.Anchor].transform.parent = hand;
 			heldWeapon[(int)WeaponType.Anchor].transform.localPosition = new Vector3(0, 0, 0);
 			heldWeapon[(int)WeaponType.Anchor].transform.localRotation = Quaternion.Euler(0, 90, 90);
 			heldWeapon[(int)WeaponType.Anchor].transform.localScale = Vector3.zero;
 
 		}
-		heldWeapon[(int)WeaponType.None] = (GameObject) Utils.Instantiate(Resources.Load("Prefabs/Items/fistRoot"));
+		heldWeapon[(int)WeaponType.None] = Utils.Instantiate(Resources.Load("Prefabs/Items/fistRoot"));
 		heldWeapon[(int)WeaponType.None].transform.parent = hand;
 		heldWeapon[(int)WeaponType.None].transform.localPosition = new Vector3(-0.25f, 0, 0);
 		heldWeapon[(int)WeaponType.None].transform.localEulerAngles = Vector3.zero;
@@ -405,14 +405,14 @@ public class Ia : MonoBehaviour
 	        foreach (Collider c in hitColliders) {
 				if (c.tag == "Path") {
 					Vector3 temp = c.transform.position - p;
-					float tempFloat = temp.sqrMagnitude;
-					if (tempFloat < closest) {
+					float sqrDistance = temp.sqrMagnitude;
+					if (sqrDistance < closest) {
 						potentialPath = c.gameObject;
-						closest = tempFloat;
+						closest = sqrDistance;
 					}
 				}
 	        }
-			// From the path collider, we reach it, through the parent to the path node which has a name, belongs to a docsfiles tree. 
+			// From the path collider, we reach it, through the parent to the path node which has a name, belongs to a Transform tree. 
 			// We then look for the index of the gameObject attached to the collider ; this index will draw this ia to follow a path forward or backward (as a bonus! ;))
 			if (potentialPath) {
 				if (potentialPath.transform.parent != null && potentialPath.transform.parent.tag == "Path")
@@ -421,11 +421,11 @@ public class Ia : MonoBehaviour
 					path = potentialPath;
 					
 				Transform[] transforms = path.GetComponentsInChildren<Transform>();
-				int index2 = 0;
+				int childIndex = 0;
 				foreach (Transform t in transforms) {
 					if (t.gameObject == potentialPath.gameObject)
-						index = index2;
-					index2++;
+						index = childIndex;
+					childIndex++;
 				}
 			}
 		}
@@ -436,10 +436,9 @@ public class Ia : MonoBehaviour
 			transform.position = transforms[index].position;
 		}
 		else { // The ia still need a path to follow, so we create it if it cannot be found automatically
-			GameObject round = (GameObject) Utils.Instantiate (Resources.Load("Prefabs/Utils/path"), transform.position, transform.rotation);
-			Transform round_t = round.transform;
+			GameObject round = Utils.Instantiate (Resources.Load("Prefabs/Utils/path"), transform.position, transform.rotation);
 			transforms = new Transform[1];
-			transforms[0] = round_t;
+			transforms[0] = round.transform;
 			size = transforms.Length;
 			index = 0;
 		}
@@ -505,7 +504,7 @@ public class Ia : MonoBehaviour
 		direction.Normalize();
 		RaycastHit hit;
 		float range = heldWeapon[weapon].GetComponent<Weapon>().range;
-		bool rayCast = Physics.Raycast(iaPosition, direction, out hit, range, (int)Utils.iaShootMask);
+		bool rayCast = Physics.Raycast(iaPosition, direction, out hit, range, Utils.iaShootMask);
 		if (rayCast) {
 			Debug.DrawLine(hit.point, hit.point + 10*hit.normal, Color.magenta, 2);
 		}
@@ -523,7 +522,7 @@ public class Ia : MonoBehaviour
 		
 		Vector3 direction = playerMiddle - iaHeight;
 		bool isVisible;
-		bool rayCast = Physics.Raycast(iaHeight, direction, out hitInfo, visibilityDistance, (int)Utils.iaPlayerVisibilityMask);
+		bool rayCast = Physics.Raycast(iaHeight, direction, out hitInfo, visibilityDistance, Utils.iaPlayerVisibilityMask);
 		if (rayCast) {
 			isVisible = Utils.GetPlayer(hitInfo.collider.gameObject);
 			isVisible &= IsInFieldOfView(playerMiddle);
@@ -558,7 +557,7 @@ public class Ia : MonoBehaviour
 	bool CheckSurroundings(out GameObject go, out State goState) {
 		go = null;
 		goState = State.Normal;
-        Collider[] hitColliders = Physics.OverlapSphere(transform.position, visibilityDistance, (int)Utils.iaCheckSurroundingsDetectMask);
+        Collider[] hitColliders = Physics.OverlapSphere(transform.position, visibilityDistance, Utils.iaCheckSurroundingsDetectMask);
 		
 		Vector3 iaHeight = transform.collider.bounds.center + Vector3.up * (transform.collider.bounds.extents.y - 0.1f);
 		
@@ -569,7 +568,7 @@ public class Ia : MonoBehaviour
 				Vector3 itMiddle = c.bounds.center;
 				Vector3 direction = itMiddle - iaHeight;
 				RaycastHit hitInfo;
-				bool rayCast = Physics.Raycast(iaHeight, direction, out hitInfo, visibilityDistance, (int)Utils.iaCheckSurroundingsVisibilityMask);
+				bool rayCast = Physics.Raycast(iaHeight, direction, out hitInfo, visibilityDistance, Utils.iaCheckSurroundingsVisibilityMask);
 				if (rayCast && hitInfo.collider == c && IsInFieldOfView(itMiddle)) {
 					if (IsKO(goState) && !alreadySeen.ContainsKey(Utils.GetFullName(c.gameObject))) {
 						go = c.gameObject;
@@ -896,7 +895,7 @@ public class Ia : MonoBehaviour
 	}
 	
 	void FixedUpdate() {
-		float ti = Time.realtimeSinceStartup;
+		float startTime = Time.realtimeSinceStartup;
 		if (player == null)
 			player = GameObject.FindGameObjectWithTag("Player");
 		if (player == null)
@@ -967,7 +966,7 @@ public class Ia : MonoBehaviour
 		if (waterContact)
 			waterContact.SetParams(state != State.Float, false, rigidbody.velocity, waterWaveFactor);
 		isGrounded = false;
-		fixedUpdateTime = Time.realtimeSinceStartup - ti;
+		fixedUpdateTime = Time.realtimeSinceStartup - startTime;
 	}
 	
 	void OnTriggerStay(Collider other) {

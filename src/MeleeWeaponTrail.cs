@@ -41,7 +41,7 @@ public class MeleeWeaponTrail : MonoBehaviour
 	/// A separate object under Utils.GetDynamicTransform(), not under the weapon, so moving the
 	/// weapon does not move vertices already laid down.
 	/// </summary>
-	GameObject _o;
+	GameObject _trailObject;
 	List<Point> _points = new List<Point>();
 	/// <summary>
 	/// Gets one placeholder for the first raw sample and 1 + subdivisions placeholders for each
@@ -68,26 +68,26 @@ public class MeleeWeaponTrail : MonoBehaviour
 	{		
 		_lastPosition = transform.position;
 
-		_o = new GameObject("Trail");
-		_o.transform.parent = Utils.GetDynamicTransform();
+		_trailObject = new GameObject("Trail");
+		_trailObject.transform.parent = Utils.GetDynamicTransform();
 		// Sample positions are world space and go straight into the mesh, which is why this object
 		// is reset to the origin with identity rotation.
-		_o.transform.position = Vector3.zero;
-		_o.transform.rotation = Quaternion.identity;
-		_o.transform.localScale = Vector3.one;
-		_o.AddComponent(typeof(MeshFilter));
-		_o.AddComponent(typeof(MeshRenderer));
+		_trailObject.transform.position = Vector3.zero;
+		_trailObject.transform.rotation = Quaternion.identity;
+		_trailObject.transform.localScale = Vector3.one;
+		_trailObject.AddComponent(typeof(MeshFilter));
+		_trailObject.AddComponent(typeof(MeshRenderer));
 		
-		_o.renderer.material = _material;
+		_trailObject.renderer.material = _material;
 
 		_trailMesh = new Mesh();
 		_trailMesh.name = name + "TrailMesh";
-		_o.GetComponent<MeshFilter>().mesh = _trailMesh;
+		_trailObject.GetComponent<MeshFilter>().mesh = _trailMesh;
 	}
 	
 	void OnDisable()
 	{
-		GameObject.Destroy(_o);
+		GameObject.Destroy(_trailObject);
 		GameObject.Destroy(_trailMesh);
 	}
 
@@ -113,7 +113,7 @@ public class MeleeWeaponTrail : MonoBehaviour
 		
 		if (!_emit && _points.Count == 0 && _autoDestruct)
 		{
-			GameObject.Destroy(_o);
+			GameObject.Destroy(_trailObject);
 			GameObject.Destroy(gameObject);
 		}
 
