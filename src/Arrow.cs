@@ -21,13 +21,13 @@ public class Arrow : MonoBehaviour
 		RaycastHit hit;
 
 		float nextMove = v0.magnitude * Time.deltaTime;
-		LayerMask hitLayers = (1 << 14) | (1 << 12) | (1 << 2);
+		LayerMask castMask = Utils.projectileMask;
 		
 		GameObject guard = Utils.GetGuard(origin);
 		if (guard)
-			hitLayers |= (1 << 13);
+			castMask = Utils.projectileFromGuardMask;
 
-		if (meshRenderer.enabled && Physics.Raycast(transform.position, v0, out hit, nextMove, ~hitLayers))
+		if (meshRenderer.enabled && Physics.Raycast(transform.position, v0, out hit, nextMove, castMask))
 		{
 			meshRenderer.enabled = false;
 			GameObject.DestroyObject(gameObject, 1f);
@@ -61,12 +61,12 @@ public class Arrow : MonoBehaviour
 			{
 				GameObject.Instantiate(Resources.Load("Prefabs/Effects/Particles/slingStoneBreak"), hit.point, Quaternion.identity);
 
-				Collider[] guards = Physics.OverlapSphere(hit.point, 10f);
-				foreach (Collider temp in guards)
+				Collider[] colliders = Physics.OverlapSphere(hit.point, 10f);
+				foreach (Collider c in colliders)
 				{
-					if ((guard = Utils.GetGuard(temp.gameObject)))
+					if ((guard = Utils.GetGuard(c.gameObject)))
 					{
-						Debug.Log("heard by " + temp.name);
+						Debug.Log("heard by " + c.name);
 						if (guard == Utils.GetGuard(hit.collider.gameObject))
 							guard.GetComponent<Ia>().SetDamage(0f, v0.normalized*3, -1, String.Empty);
 						else

@@ -40,8 +40,7 @@ public class Projectile : MonoBehaviour
 		// anyone else, use the common mask.
 		if (origin != null)
 		{		
-			GameObject guard;
-			if (guard = Utils.GetGuard (origin))
+			if (Utils.GetGuard (origin))
 			{
 				checkLayerMask = Utils.projectileFromGuardMask;
 			}
@@ -64,6 +63,7 @@ public class Projectile : MonoBehaviour
 			DestroyObject (gameObject, 1f);
 
 			GameObject soundGo;
+			GameObject guard;
 			MouseCameraControl cameraControl = Camera.main.GetComponent<MouseCameraControl>();
 
 			// A switch that needs no key and is still closed opens when any projectile hits it.
@@ -110,11 +110,10 @@ public class Projectile : MonoBehaviour
 					soundGo = Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), hit.point, Quaternion.identity);
 					soundGo.GetComponent<SoundEcho>().radius = 25f;			
 
-					// A stone only knocks the guard back and deals no damage; soundGo is reused
-					// here to hold the guard.
-					if (soundGo = Utils.GetGuard(hit.collider.gameObject))
+					// A stone only knocks the guard back and deals no damage.
+					if (guard = Utils.GetGuard(hit.collider.gameObject))
 					{
-						soundGo.GetComponent<Ia>().SetDamage (0f, v0.normalized * 3f, -1, string.Empty);
+						guard.GetComponent<Ia>().SetDamage (0f, v0.normalized * 3f, -1, string.Empty);
 					}
 				}
 				else if (type == ProjectileType.Arrow)
@@ -130,9 +129,9 @@ public class Projectile : MonoBehaviour
 					{
 						Utils.GetPlayer(hit.collider.gameObject).GetComponent<MainCharacterControl>().Damage (1f, v0.normalized * 7f, -1, string.Empty);
 					}
-					else if (soundGo = Utils.GetGuard(hit.collider.gameObject))
+					else if (guard = Utils.GetGuard(hit.collider.gameObject))
 					{
-						soundGo.GetComponent<Ia>().SetDamage (5f, v0.normalized * 7f, -1, string.Empty);
+						guard.GetComponent<Ia>().SetDamage (5f, v0.normalized * 7f, -1, string.Empty);
 					}
 				}
 			}
@@ -158,14 +157,14 @@ public class Projectile : MonoBehaviour
 					{
 						Debug.Log("heard by " + hittingCollider.name);
 
-						soundGo = hittingCollider.gameObject; 
-						if (soundGo == Utils.GetGuard(hit.collider.gameObject))
+						guard = hittingCollider.gameObject; 
+						if (guard == Utils.GetGuard(hit.collider.gameObject))
 						{
-							soundGo.GetComponent<Ia>().SetDamage(20f, v0.normalized * 15f, -1, string.Empty);
+							guard.GetComponent<Ia>().SetDamage(20f, v0.normalized * 15f, -1, string.Empty);
 						}
 						else
 						{
-							soundGo.GetComponent<Ia>().SetDamage(20f, (soundGo.transform.position - transform.position).normalized * 15f, -1, string.Empty);
+							guard.GetComponent<Ia>().SetDamage(20f, (guard.transform.position - transform.position).normalized * 15f, -1, string.Empty);
 						}
 					}
 					else if ((player = Utils.GetPlayer(hittingCollider.gameObject)) != null)
