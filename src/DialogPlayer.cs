@@ -30,7 +30,7 @@ public class DialogPlayer : MonoBehaviour
         localization = new Localization();
         localization.LoadFromString(localizationFile.text);
 
-        dialog = new Dialog() as Dialog;
+        dialog = new Dialog();
         dialog.LoadFromString(dialogFile.text);
     }
 

@@ -118,7 +118,7 @@ public class LoadingZone : MonoBehaviour {
 				if(child.tag != "Cloth")
 					child.SetActive(false);
 				else
-					((Cloth)child.GetComponent<InteractiveCloth>()).enabled = false;
+					child.GetComponent<InteractiveCloth>().enabled = false;
 			}
 		}
 		
@@ -133,7 +133,7 @@ public class LoadingZone : MonoBehaviour {
 					if(currentIndex < nbChildren) {
 						levelGenerated.transform.GetChild(currentIndex).gameObject.SetActive(true);
 						if(levelGenerated.transform.GetChild(currentIndex).tag =="Cloth") {
-							((Cloth)levelGenerated.transform.GetChild(currentIndex).GetComponent<InteractiveCloth>()).enabled=true;
+							levelGenerated.transform.GetChild(currentIndex).GetComponent<InteractiveCloth>().enabled=true;
 						}
 						if(levelGenerated.transform.GetChild(currentIndex).tag =="Guard") {
 							i = 20;

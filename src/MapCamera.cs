@@ -58,7 +58,7 @@ public class MapCamera : MonoBehaviour
 		
 		//quel layer cacher
 		//dans quoi on escamote le masque a ignorer
-		mapCamera.camera.cullingMask = ~ (int) Utils.mapCullMask; 
+		mapCamera.camera.cullingMask = ~Utils.mapCullMask; 
 		
 		mapCamera.camera.backgroundColor = new Color(0,0,0,0.5f);
 		

@@ -53,7 +53,7 @@ public class Scene000_Intro : MonoBehaviour {
 		// ref init
 		if(!camera0) {
 			// Created once, then reused if the init step runs again.
-			camera0 = ((GameObject)Utils.Instantiate(Resources.Load("Prefabs/Utils/cutSceneCamera"))).camera;	
+			camera0 = Utils.Instantiate(Resources.Load("Prefabs/Utils/cutSceneCamera")).camera;	
 		}
 			
 		if(!boat) {

@@ -29,7 +29,7 @@ public class Scene005_heroSleeps : MonoBehaviour {
 	void Scene005Init() {	
 		// ref init
 		if(!camera0) {
-			camera0 = ((GameObject)Utils.Instantiate(Resources.Load("Prefabs/Utils/cutSceneCamera"))).camera;	
+			camera0 = Utils.Instantiate(Resources.Load("Prefabs/Utils/cutSceneCamera")).camera;	
 			
 			// parent cam to hero home
 			camera0.transform.parent = GameObject.Find("heroHome").transform;

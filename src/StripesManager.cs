@@ -24,14 +24,14 @@ public class StripesManager : MonoBehaviour
 		float now = Time.realtimeSinceStartup;
 		float deltaTime = now - lastTime;
 		lastTime = Time.realtimeSinceStartup;
-		float updateStep = 0f;
+		float targetFactor = 0f;
 
 		if (FadeScreenManager.Get ().GetFactor() < 1 || GameManager.GetGameState() != GameManager.GameState.Game)
-			updateStep = 1f;
+			targetFactor = 1f;
 		else if (GameManager.GetInGameState () == GameManager.InGameState.Cutscene || GameManager.GetInGameState () == GameManager.InGameState.Dialog)
-			updateStep = 1f;
+			targetFactor = 1f;
 
-		blackStripesFactor = Mathf.Lerp (blackStripesFactor, updateStep , deltaTime * 8f);
+		blackStripesFactor = Mathf.Lerp (blackStripesFactor, targetFactor , deltaTime * 8f);
 
 		float stripeLength = stripeLengthFactor * height;
 		GUI.depth = 20;

@@ -40,7 +40,7 @@ public class TurtleControl : MonoBehaviour {
 	}
 
 	public static bool IsSpawnable(Vector3 position) {
-		return !Physics.CheckSphere(new Vector3(position.x, 0f, position.z), 2f, (int)Utils.turtleMoveMask);
+		return !Physics.CheckSphere(new Vector3(position.x, 0f, position.z), 2f, Utils.turtleMoveMask);
 	}
 
 	bool IsNearLevel(Vector3 pos) {
@@ -72,9 +72,7 @@ public class TurtleControl : MonoBehaviour {
 			transform.rotation = Quaternion.Slerp(transform.rotation, lookRotation, smoothOrientSpeed);
 		}	
 		Vector3 r = transform.rotation.eulerAngles;
-		Quaternion q2 = Quaternion.Euler(	0f, r.y, 0f);
-		
-		transform.rotation = q2;
+		transform.rotation = Quaternion.Euler(	0f, r.y, 0f);
 	}
 
 	void ExplodeCrate(GameObject g) {
@@ -110,7 +108,7 @@ public class TurtleControl : MonoBehaviour {
 		Vector3 pos = new Vector3(transform.position.x, 0f, transform.position.z);
 
 		RaycastHit hit;
-		bool isGonnaHit = Physics.SphereCast(pos, radius, moveDirection, out hit, moveDirection.magnitude * Time.deltaTime, (int)Utils.turtleMoveMask);
+		bool isGonnaHit = Physics.SphereCast(pos, radius, moveDirection, out hit, moveDirection.magnitude * Time.deltaTime, Utils.turtleMoveMask);
 		if (isGonnaHit) {
 			if (hit.collider.tag == "MovingPlatform") {
 				ExplodeCrate(hit.collider.gameObject);
