@@ -209,10 +209,10 @@ public class MasterManager : MonoBehaviour
 			SaveData.hero.EnableItem(ItemName.RegenFruit);
 			SaveData.hero.EnableItem(ItemName.Flute);
 			
-			SaveData.hero.items[2].ammo = 200;
-			SaveData.hero.items[5].ammo = 200;
-			SaveData.hero.items[4].range = 5000;
-			SaveData.hero.items[6].ammo = 20;
+			SaveData.hero.items[(int)ItemName.Arrow].ammo = 200;
+			SaveData.hero.items[(int)ItemName.Bomb].ammo = 200;
+			SaveData.hero.items[(int)ItemName.Grapple].range = 5000;
+			SaveData.hero.items[(int)ItemName.RegenFruit].ammo = 20;
 			
 			SaveData.controls.primary = ItemName.Bo;
 

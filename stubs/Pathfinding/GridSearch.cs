@@ -179,7 +179,7 @@ namespace Pathfinding
 			for (int i = 0; i < Samples; i++)
 			{
 				Vector3 p = new Vector3(x, Mathf.Lerp(low, high, i / (float)(Samples - 1)), z);
-				foreach (Collider hit in Physics.OverlapSphere(p, Radius, ~0))
+				foreach (Collider hit in Physics.OverlapSphere(p, Radius, Physics.AllLayers))
 				{
 					if (near.Contains(hit))
 					{
